@@ -1,0 +1,260 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Concept.CP_CA.Checking.Monolith;
+using Concept.Views;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+
+namespace Concept
+{
+    public class HandlerMonolith : IExternalEventHandler
+    {
+        /// <summary>
+        /// Static because Revit creates the handler through the external event and it receives no
+        /// constructor arguments; values set by GetParams are read later in Execute.
+        /// </summary>
+        private static bool StSilenceMode;
+        private static LOG.LogService StLog;
+        private static bool StCorrect;
+
+        public void Execute(UIApplication app)
+        {
+            CmdMonolith.Run(app, StSilenceMode, StLog, StCorrect);
+        }
+
+        public string GetName()
+        {
+            return "Show monolith elem without workset";
+        }
+
+        /// <summary>
+        /// Only the silence flag is stored; the log and result flag passed here are never copied
+        /// into the static fields.
+        /// </summary>
+        public static void GetParams(bool SilenceMode, LOG.LogService StLog, bool StCorrect)
+        {
+            StSilenceMode = SilenceMode;
+        }
+    }
+
+    [Transaction(TransactionMode.Manual)]
+    public class CmdMonolith : CmdBaseClass, IExternalCommand
+    {
+        /// <summary>
+        /// Static so the external event handler can reach the elements gathered by the last
+        /// Execute; cleared at the start of each run so earlier results do not carry over.
+        /// </summary>
+        private static readonly List<Element> monolithElems = new List<Element>();
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            UIDocument uidoc = commandData.Application.ActiveUIDocument;
+            UIApplication uiapp = commandData.Application;
+            Document doc = uidoc.Document;
+            View activeView = doc.ActiveView;
+            Correct = false;
+            Description = $"Монолитные конструкции смоделированы в отдельном файле, либо выведены в отдельный рабочий набор";
+
+            string taskDialogTitle = "Чек-лист BIM_Монолитные конструкции";
+
+            monolithElems.Clear();
+
+            try
+            {
+                // Floors and walls are filtered by instance name containing "монолит"; walls
+                // containing "отделк" are excluded. Columns, framing and foundations are all
+                // taken.
+                var monolithElemsInView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).
+                    WhereElementIsNotElementType().Where(it => it.Name.ToLower().Contains("монолит")).ToList();
+                var monolithWallsInView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).
+                    WhereElementIsNotElementType().Where(it => it.Name.ToLower().Contains("монолит")).Where(it => !it.Name.ToLower().Contains("отделк")).ToList();
+                var monolithColumnsInView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralColumns).
+                    WhereElementIsNotElementType().ToList();
+                var monolithFramingInView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralFraming).
+                    WhereElementIsNotElementType().ToList();
+                var monolithFoundationInView = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralFoundation).
+                    WhereElementIsNotElementType().ToList();
+                // Only user worksets are offered, so view, family and standard worksets never
+                // appear in the choice.
+                var allWorksets = new FilteredWorksetCollector(doc).Where(it => it.Kind == WorksetKind.UserWorkset).ToList();
+
+
+                monolithElemsInView.ForEach(it => monolithElems.Add(it));
+                monolithWallsInView.ForEach(it => monolithElems.Add(it));
+                monolithColumnsInView.ForEach(it => monolithElems.Add(it));
+                monolithFramingInView.ForEach(it => monolithElems.Add(it));
+                monolithFoundationInView.ForEach(it => monolithElems.Add(it));
+
+
+                // Создаем внешнее событие
+                var exHandler = new HandlerMonolith();
+                HandlerMonolith.GetParams(SilenceMode, Log, Correct);
+                ExternalEvent exEvent = ExternalEvent.Create(exHandler);
+
+                // Открываем окно
+                window = new MonolithWindow(allWorksets, exEvent, exHandler);
+
+                // In silent mode no window is shown; the check button is triggered
+                // programmatically and Run is called directly instead of through the external
+                // event.
+                if (SilenceMode)
+                {
+                    window.checkButton_Click(window, new RoutedEventArgs());
+                    CmdMonolith.Run(uiapp, SilenceMode, Log, Correct);
+                }
+                else
+                {
+                    window.Show();
+                }
+
+               
+
+                if (!SilenceMode) Helpers.KLogger.SendLog(taskDialogTitle, doc, true);
+                return Result.Succeeded;
+            }
+            catch (Exception ex)
+            {
+
+                if (!SilenceMode)
+                {
+                    LogWnd LogWindow = new LogWnd(ex.Message);
+                    Helpers.KLogger.SendLog(taskDialogTitle, doc, false);
+                    LogWindow.Show();
+                }
+                    
+                return Result.Failed;
+            }
+        }
+
+        private static MonolithWindow window;
+        private static Workset set;
+        /// <summary>
+        /// Compares each gathered element with the chosen workset and reports those outside it. The
+        /// workset comes from the list box selection, or in silent mode from a name search.
+        /// </summary>
+        public static void Run(UIApplication uiapp, bool SilenceMode, LOG.LogService Log, bool Correct)
+        {
+            Document doc = uiapp.ActiveUIDocument.Document;
+            View activeView = doc.ActiveView;
+            // Workset names are matched case-sensitively against these fragments.
+            List<string> wordsList = new List<string>() { "монолит", "конструктив", "kr", "кж", "бетон" };
+
+            TaskDialog td = new TaskDialog("Монолитные элементы");
+            var idlist = new List<ElementId>();
+            if (!SilenceMode)
+            {
+                try
+                {
+                    set = window.worksetsListBox.SelectedItem as Workset;
+                }
+                catch (NullReferenceException)
+                {
+                    MessageBox.Show("Не выбран ни один рабочий набор");
+                }
+            }
+            else
+            {
+                var worksets = window.worksetsListBox.Items.Cast<Workset>().ToList();
+
+                // Break leaves only the inner loop, so the last workset in the list whose name
+                // matches wins, not the first.
+                foreach (var w in worksets)
+                {
+                    foreach (var word in wordsList)
+                    {
+                        bool contains = w.Name.Contains(word);
+                        if (contains)
+                        {
+                            set = w;
+                            break;
+                        }
+
+                    }
+                }
+            }
+            // If no workset was found, set is null and reading its Id throws; the catch below
+            // reports this instead of failing.
+            try 
+            {
+                foreach (var x in monolithElems)
+                {
+                    int setId = set.Id.IntegerValue;
+                    int elemId = x.WorksetId.IntegerValue;
+                    if (elemId != setId)
+                    {
+                        idlist.Add(x.Id);
+                    }
+                }
+            }
+            catch (NullReferenceException)
+            {
+                if (SilenceMode) 
+                {
+                    Log.Add($"Не найден ни один рабочий набор для KR");
+                    return;
+                }
+ 
+                else
+                {
+                    MessageBox.Show("Не выбран ни один рабочий набор");
+                }
+
+            }
+         
+            
+           
+            
+            td = Features.CreateTaskDialog("Монолитные элементы",
+                    $"Количество монолитных элементов которые не принадлежат выбранному рабочему набору: {idlist.Count()}",
+                    "", TaskDialogIcon.TaskDialogIconNone);
+            if (idlist.Count() == 0)
+            {
+                if (SilenceMode) 
+                {
+                    // This branch runs only when the count is zero, so the inner count test always
+                    // takes the "all ok" path.
+                    if (idlist.Count() > 0) Log.Add($"Элементы которые не принадлежат рабочему набору", idlist);
+                    else
+                    {
+                        Log.Add("Все ок");
+                        // Assigns the parameter, so the caller never sees this value.
+                        Correct = true;
+                    }
+                    
+                }
+
+
+                else
+                {
+                    td.Show();
+                }
+            }
+            else 
+            {
+                if (SilenceMode)
+                {
+                    return;
+                }
+                else
+                {
+
+
+                    td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Показать на 3д-виде");
+                    if (td.Show() == TaskDialogResult.CommandLink1)
+                    {
+                        // Temporary isolation changes the view, so it needs an open transaction,
+                        // since the command runs in manual transaction mode.
+                        Transaction t = new Transaction(doc);
+                        t.Start("Show on 3d-view");
+                        activeView.IsolateElementsTemporary(idlist);
+                        t.Commit();
+                    }
+                }
+               
+
+            }
+        }
+    }
+}

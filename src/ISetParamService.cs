@@ -1,0 +1,4 @@
+public interface ISetParamService
+{
+    void SetValueParam(string paramName, string value);
+}

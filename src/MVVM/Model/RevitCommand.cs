@@ -1,0 +1,76 @@
+using Obj;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using ES4R;
+using F = System.Windows.Forms;
+using System;
+using System.Data;
+using System.Linq;
+using ZoomToElement;
+using ListConstructionTA;
+using System.Windows;
+using Microsoft.Office.Interop.Excel;
+using Concept.MVVM.View;
+using A = Microsoft.Office.Interop.Excel;
+using R = Autodesk.Revit.DB.Structure;
+using S = System.Data.DataSet;
+using T = System.Type;
+using X = System.Windows;
+using Ex = Microsoft.Office.Interop.Excel.Application;
+using Concept.MVVM.View.Revit;
+
+namespace Concept.MVVM.Model
+{
+    [TransactionAttribute(TransactionMode.Manual)]
+    public class RevitCommand : IExternalCommand
+    {
+        /// <summary>
+        /// Static so the window can reach the document and pipe; values from the last run stay
+        /// until the next Execute.
+        /// </summary>
+        public static Document Doc;
+        public static Element Pipe;
+        public Result Execute(
+            ExternalCommandData commandData
+            , ref string message
+            , ElementSet elements)
+        {
+            Doc = commandData.Application.ActiveUIDocument.Document;
+            // Takes whichever pipe instance the collector yields first; with no pipes Pipe is null
+            // and the window still opens.
+            Pipe = new FilteredElementCollector(Doc)
+                .OfCategory(BuiltInCategory.OST_PipeCurves)
+                .WhereElementIsNotElementType()
+                .FirstOrDefault();
+            RevitView RevitView = new RevitView();
+            // Show is modeless, so Execute returns while the window stays open.
+            RevitView.Show();
+            
+            return Result.Succeeded;
+        }
+        public static void SetParameter()
+        {
+            using (Transaction T = new Transaction(Doc))
+            {
+                Pipe.LookupParameter("ADSK_Группирование").Set("Успешное пробитие");
+            }
+        }
+        /// <summary>
+        /// Reads the parameter by name from the pipe chosen in Execute.
+        /// </summary>
+        public static string GetParameter()
+        {
+            string res = Pipe.LookupParameter("ADSK_Группирование").AsString();
+            return res;
+        }
+
+        //Обоснования команды внешних данных: 
+        /*
+         * ExternalCommandData для получения модуля Revit, установка результата - Ok
+         */
+    }
+}
