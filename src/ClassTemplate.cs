@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using System.Transactions;
 using Concept.Views;
 using View = Autodesk.Revit.DB.View;
-using WpfCustomMessageBox;
 
 namespace Concept
 {

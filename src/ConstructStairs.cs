@@ -1,5 +1,4 @@
 using Autodesk.Revit.Attributes;
-using Concept.Forms;
 using Concept.Helpers;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;

@@ -20,21 +20,21 @@ public static class Features
     /// <summary>
     ///     Создает задачу с указанным заголовком, сообщением и иконкой.
     /// </summary>
-    /// <param name="title">Заголовок задачи.</param>
-    /// <param name="miniTitle">Минимальный заголовок задачи.</param>
-    /// <param name="message">Сообщение задачи.</param>
-    /// <param name="icon">Иконка задачи по умолчанию.</param>
+    /// <param name="mainInstruction">Заголовок задачи.</param>
+    /// <param name="mainContent">Минимальный заголовок задачи.</param>
+    /// <param name="footer">Сообщение задачи.</param>
+    /// <param name="commonButtons">Иконка задачи по умолчанию.</param>
     /// <returns>Созданное <see cref="TaskDialog" />.</returns>
-    public static TaskDialog CreateTaskDialog(string title, string miniTitle, string message,
-        TaskDialogIcon icon = TaskDialogIcon.TaskDialogIconNone)
+    public static TaskDialog CreateTaskDialog(string mainInstruction, string mainContent, string footer = "",
+        TaskDialogIcon commonButtons = TaskDialogIcon.TaskDialogIconNone)
     {
         // The prefix is turned off so only the given title is shown. The short title and the
         // message share the main instruction on separate lines.
-        var td = new TaskDialog(title)
+        var td = new TaskDialog(mainInstruction)
         {
-            MainInstruction = miniTitle + Environment.NewLine + message,
+            MainInstruction = mainContent + Environment.NewLine + footer,
             TitleAutoPrefix = false,
-            MainIcon = icon
+            MainIcon = commonButtons
         };
         return td;
     }
@@ -471,6 +471,22 @@ public static class Features
             .ToList();
 
         return link;
+    }
+
+    /// <summary>
+    ///     Собирает тела из геометрии элементов: у стен и перекрытий тела лежат в геометрии
+    ///     элемента, у семейств - в геометрии их экземпляра.
+    /// </summary>
+    public static List<Solid> GetSolidsFromElements(List<Element> elements)
+    {
+        var options = new Options { DetailLevel = ViewDetailLevel.Fine };
+        var solids = new List<Solid>();
+        foreach (var geometry in elements.SelectMany(it => it.get_Geometry(options)))
+            if (geometry is GeometryInstance instance)
+                solids.AddRange(instance.GetInstanceGeometry().OfType<Solid>().Where(it => it.Volume > 0));
+            else if (geometry is Solid solid && solid.Volume > 0)
+                solids.Add(solid);
+        return solids;
     }
 
     public static List<Element> GetElementsInActiveView(Document doc)

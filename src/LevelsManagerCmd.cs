@@ -6,7 +6,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
-using ListWindow;
 using View = Autodesk.Revit.DB.View;
 
 namespace Concept

@@ -5,7 +5,6 @@ using Autodesk.Revit.UI.Selection;
 using Concept.Extensions;
 using Concept.Helpers;
 using Concept.Views;
-using LogSenderLibrary.Models;
 using System;
 using System.Collections.Generic; 
 using System.Linq;

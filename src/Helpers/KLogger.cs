@@ -13,7 +13,7 @@ namespace Concept.Helpers
     internal static class KLogger
   {
     static KafkaSender Sender { get; set; }
-    public static void SendLog(string eventName, Document doc, bool res)
+    public static void SendLog(string eventName, Document doc, bool res = true)
     {
       try
       {

@@ -1,11 +1,9 @@
-using Obj;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using ES4R;
 using F = System.Windows.Forms;
 using System;
 using System.Data;
@@ -13,19 +11,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ZoomToElement;
-using ListConstructionTA;
 using System.Windows;
-using Microsoft.Office.Interop.Excel;
 using Concept.MVVM.View;
 using OfficeOpenXml;
-using A = Microsoft.Office.Interop.Excel;
 using R = Autodesk.Revit.DB.Structure;
 using S = System.Data.DataSet;
 using T = System.Type;
 using X = System.Windows;
-using Ex = Microsoft.Office.Interop.Excel.Application;
-using Concept.MVVM.View.Revit;
 using Concept.MLTest;
 
 namespace Concept.MVVM.Model

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Concept.Useful;
 using Concept.Views;
 using Concept.Helpers;
-using Concept.Useful.AlignmentGridOnLevels;
 using Concept.LOG;
 
 namespace Concept.CP_CA.Checking.ExternalCommands
