@@ -224,7 +224,9 @@ public static class Features
                 int.TryParse(match.Groups[1].Value, out witdh);
                 int.TryParse(match.Groups[2].Value, out hight);
 
-                if (actualWidth < hight || actualHeight < witdh)
+                // The name holds "Ширина х Высота", so the first number is the width and the second
+                // the height; a door smaller than either is wrong.
+                if (actualWidth < witdh || actualHeight < hight)
                 {
                     result.Add(element);
                     continue;

@@ -8,12 +8,13 @@ namespace Concept.TORROREX
   public partial class TorrorexWindow : Window
   {
     /// <summary>
-    /// Neither this constructor nor the XAML sets DataContext, so the caller must assign the view
-    /// model.
+    /// The view model is set here, so both callers (the command and the start-up) get a working
+    /// window without assigning DataContext themselves.
     /// </summary>
     public TorrorexWindow()
     {
       InitializeComponent();
+      DataContext = new TorrorexManagerViewModel();
     }
   }
 }

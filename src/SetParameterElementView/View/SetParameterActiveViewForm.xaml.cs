@@ -5,7 +5,8 @@ namespace Concept.SetParameterElementView.View
     public partial class SetParameterActiveViewForm : Window
     {
         /// <summary>
-        /// Window with a single parameter-name combo box. No data context is set here.
+        /// Window with the parameter-name combo box, the value field and the write button. No data
+        /// context is set here; the command sets the view model.
         /// </summary>
         public SetParameterActiveViewForm()
         {
