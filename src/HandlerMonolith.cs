@@ -22,7 +22,7 @@ namespace Concept
 
         public void Execute(UIApplication app)
         {
-            CmdMonolith.Run(app, StSilenceMode, StLog, StCorrect);
+            CmdMonolith.Run(app, StSilenceMode, StLog, ref StCorrect);
         }
 
         public string GetName()
@@ -31,12 +31,14 @@ namespace Concept
         }
 
         /// <summary>
-        /// Only the silence flag is stored; the log and result flag passed here are never copied
-        /// into the static fields.
+        /// Stores the silence flag, the log and the result flag for the next Execute, so a handler
+        /// raised during a silent run writes into the caller's log.
         /// </summary>
-        public static void GetParams(bool SilenceMode, LOG.LogService StLog, bool StCorrect)
+        public static void GetParams(bool SilenceMode, LOG.LogService Log, bool Correct)
         {
             StSilenceMode = SilenceMode;
+            StLog = Log;
+            StCorrect = Correct;
         }
     }
 
@@ -102,7 +104,9 @@ namespace Concept
                 if (SilenceMode)
                 {
                     window.checkButton_Click(window, new RoutedEventArgs());
-                    CmdMonolith.Run(uiapp, SilenceMode, Log, Correct);
+                    bool correct = Correct;
+                    CmdMonolith.Run(uiapp, SilenceMode, Log, ref correct);
+                    Correct = correct;
                 }
                 else
                 {
@@ -134,7 +138,7 @@ namespace Concept
         /// Compares each gathered element with the chosen workset and reports those outside it. The
         /// workset comes from the list box selection, or in silent mode from a name search.
         /// </summary>
-        public static void Run(UIApplication uiapp, bool SilenceMode, LOG.LogService Log, bool Correct)
+        public static void Run(UIApplication uiapp, bool SilenceMode, LOG.LogService Log, ref bool Correct)
         {
             Document doc = uiapp.ActiveUIDocument.Document;
             View activeView = doc.ActiveView;
@@ -219,7 +223,7 @@ namespace Concept
                     else
                     {
                         Log.Add("Все ок");
-                        // Assigns the parameter, so the caller never sees this value.
+                        // Correct is passed by reference, so the caller sees this value.
                         Correct = true;
                     }
                     

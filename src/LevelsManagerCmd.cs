@@ -48,6 +48,8 @@ namespace Concept
                             windowChecklevels.ShowWrongNames_Click(windowChecklevels, new RoutedEventArgs());
                             windowChecklevels.CheckDoubledLevels_Click(windowChecklevels, new RoutedEventArgs());
                             windowChecklevels.CheckLevelAndFloors(windowChecklevels,new RoutedEventArgs());
+                            // The window keeps its own flag, so the result is read back from it.
+                            Correct = windowChecklevels.Correct;
                         }
                        
                         else

@@ -20,10 +20,11 @@ namespace Concept
         LogService Log;
         bool SilenceMod;
         /// <summary>
-        /// This is a copy of the caller's flag. A bool passes by value, so changes here stay inside
-        /// this window.
+        /// Starts as a copy of the caller's flag; LevelsManagerCmd reads it back after a silent run.
+        /// The names check, which runs first, sets it and every failed check after it clears it,
+        /// so it stays true only when all three checks pass.
         /// </summary>
-        bool Correct;
+        internal bool Correct;
 
         /// <summary>
         /// Every element in levels must be a Level, because the checks cast to Level.
@@ -144,7 +145,6 @@ namespace Concept
                 if (SilenceMod) 
                 {
                     Log.Add("В проекте отсутствует дублирование уровней");
-                    Correct = true;
                 }
                 else
                 {
@@ -218,6 +218,7 @@ namespace Concept
                 if (SilenceMod)
                 {
                     Log.Add("В проекте не найдены плиты");
+                    Correct = false;
                 }
                 else
                 {
@@ -248,6 +249,7 @@ namespace Concept
                 if (SilenceMod)
                 {
                     Log.Add("Уровни по которым не было найдено плит или они расположены неверно: " + mistakes);
+                    Correct = false;
                 }
                 else
                 {
