@@ -107,7 +107,7 @@ namespace Autodesk.Revit.DB
     public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay }
     public enum WorksetKind { UserWorkset, FamilyWorkset, StandardWorkset, ViewWorkset, OtherWorkset }
     public enum WallKind { Unknown, Basic, Curtain, Stacked }
-    public enum ParameterType { Invalid, Text, Length, Area, Volume, Integer, Number, YesNo }
+    public enum ParameterType { Invalid, Text, Length, Area, Volume, Integer, Number, YesNo, BarDiameter }
     public enum SolidCurveIntersectionMode { CurveSegmentsInside, CurveSegmentsOutside }
     public enum SpatialElementBoundaryLocation { Finish, Center, CoreBoundary, CoreCenter }
 }
