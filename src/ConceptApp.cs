@@ -9,10 +9,6 @@ using Autodesk.Revit.DB.Events;
 using ClashesManager;
 using ClashesManager.Revit;
 using Concept.CP_CA.Checking.ExternalCommands;
-using Concept.CP_CA.Checking.RibbonItemColor;
-using Concept.CP_CA.TechnicalField;
-using Concept.Common;
-using Concept.Common.Parameters;
 using Concept.CP_CA.Checking.DoorHostCheck;
 using Concept.CP_CA.Checking.FullCheck;
 using Concept.CP_CA.Checking.ID;
@@ -20,7 +16,6 @@ using Concept.CP_CA.Checking.VolumeCalculation;
 using Concept.TORROREX;
 using Autodesk.Revit.UI;
 using ApartmentParameters;
-using Parameters;
 using Concept.CP_CA.Checking;
 using System.Drawing.Imaging;
 using System.Security.Cryptography;
@@ -86,6 +81,7 @@ namespace Concept
             string assemblyLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
 
             string nameTab = TAB_NAME;
+            application.ViewActivated += Application_ViewActivated;
             
             // Создаем или берем уже имеющуюся вкладку
             try
@@ -106,10 +102,10 @@ namespace Concept
             var panel = FindPanel(application, TAB_NAME, PANEL_NAME) ?? application.CreateRibbonPanel(TAB_NAME, PANEL_NAME);
 
 
-            // This pulldown is only found if one named "ELVORIASetGeneralParams" is already on the
-            // panel. FirstOrDefault returns null otherwise. The AddPushButton calls on it further
-            // down require it to be present.
-            PulldownButton reliabilityClassButton = panel.GetItems().OfType<PulldownButton>().FirstOrDefault(b => b.Name == "ELVORIASetGeneralParams");
+            // The pulldown "ELVORIASetGeneralParams" is taken from the panel when another add-in
+            // sharing the tab made it first, and created otherwise.
+            PulldownButton reliabilityClassButton = panel.GetItems().OfType<PulldownButton>().FirstOrDefault(b => b.Name == "ELVORIASetGeneralParams")
+                ?? panel.AddItem(new PulldownButtonData("ELVORIASetGeneralParams", "Общие параметры")) as PulldownButton;
 
             //Выбор раздела
 
@@ -122,26 +118,27 @@ namespace Concept
             // up on it by name.
             RibbonPanel ribbonPanelSectionChoice = FindPanel(application, TAB_NAME, "Выберите Раздел") ?? application.CreateRibbonPanel(TAB_NAME, "Выберите Раздел");
 
-            // As with the general panel, this lookup returns null unless a pulldown named
-            // "ELVORIASetARParams" already exists. Both AR tool buttons are added to it
-            // unconditionally.
+            // As with the general panel, the pulldown "ELVORIASetARParams" is reused or created.
+            // Both AR tool buttons are added to it.
             PulldownButton ARConcrParamButton = ribbonPanelAR.GetItems()
                 .OfType<PulldownButton>()
-                .FirstOrDefault(b => b.Name == "ELVORIASetARParams");
+                .FirstOrDefault(b => b.Name == "ELVORIASetARParams")
+                ?? ribbonPanelAR.AddItem(new PulldownButtonData("ELVORIASetARParams", "Инструменты АР")) as PulldownButton;
 
             RibbonPanel ribbonPanelKR = FindPanel(application, TAB_NAME, PANEL_NAME_KR) ?? application.CreateRibbonPanel(TAB_NAME, PANEL_NAME_KR);
 
-            // This lookup has the same precondition: a "KRTools" pulldown must already be on the
-            // KR panel before the volume command is added to it.
+            // The same for the "KRTools" pulldown on the KR panel, which takes the volume command.
             PulldownButton KRButton = ribbonPanelKR.GetItems()
                 .OfType<PulldownButton>()
-                .FirstOrDefault(b => b.Name == "KRTools");
+                .FirstOrDefault(b => b.Name == "KRTools")
+                ?? ribbonPanelKR.AddItem(new PulldownButtonData("KRTools", "Инструменты КР")) as PulldownButton;
           
-            // The "hideButton" pulldown must already exist on the section-choice panel.
+            // The hidden "hideButton" pulldown on the section-choice panel is reused or created.
             // GetHideButtonConcept adds every command to it.
             PulldownButton HideButton = ribbonPanelSectionChoice.GetItems()
                 .OfType<PulldownButton>()
-                .FirstOrDefault(b => b.Name == "hideButton");
+                .FirstOrDefault(b => b.Name == "hideButton")
+                ?? ribbonPanelSectionChoice.AddItem(new PulldownButtonData("hideButton", HIDDEN_TOKEN)) as PulldownButton;
 
             // Each command is registered here a second time under the same internal name it gets
             // on its visible button. That works because Revit checks button names per panel, and
@@ -436,8 +433,7 @@ namespace Concept
             };
             buttonDataGridsParameterByDefault.ToolTip = "Всем стенам, перекрытиям и окнам в параметр \"Оси\" будет назначено значение \"Ось 1\" ";
 
-            // The AR pulldown found earlier must exist here. Both AR parameter tools are added to
-            // it.
+            // Both AR parameter tools go into the AR pulldown found or created earlier.
             ARConcrParamButton.AddPushButton(buttonDataGridsParameterByDefault);
 
             var iconSlopesAllElements = GetIconSource(Resources.slopes);
@@ -468,8 +464,7 @@ namespace Concept
                 LargeImage = iconVolume
             };
             buttonDataCmdVolumeCalculation.ToolTip = "Заполняет параметр \"ELVORIA_Объем\" у монолитных маршей и площадок (категория - \"Лестницы\")";
-            // The KR pulldown found earlier must exist here, as the only target of the volume
-            // command.
+            // The KR pulldown found or created earlier is the only target of the volume command.
             KRButton.AddPushButton(buttonDataCmdVolumeCalculation);
 
             var shootPoint16 = GetIconSource(Resources.ShootPoint16);
@@ -502,8 +497,8 @@ namespace Concept
                 new ContextualHelp(ContextualHelpType.Url, "https://help.example/concept/tools"));
 
 
-            // Both general-parameter commands go into the pulldown found at the start of
-            // OnStartup, so that pulldown must exist by this point.
+            // Both general-parameter commands go into the pulldown found or created at the start of
+            // OnStartup.
             reliabilityClassButton.AddPushButton(buttonCmdActiveView);
 
             var getIdData16 = GetIconSource(Resources.getId16);

@@ -1,5 +1,6 @@
 // Stand-in for the Revit host's ribbon (Autodesk.Revit.UI): keeps tabs, panels and items with their names, texts
 // and class names. Not Revit: CreateRibbonTab throws when the tab exists and GetRibbonPanels when it does not.
+// Pictures are kept in fields of type object, so that the ribbon loads where WPF is missing (Mono).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,9 +79,10 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string Text { get; set; }
         public string ToolTip { get; set; }
-        public ImageSource ToolTipImage { get; set; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        internal object ToolTipPicture, Picture, LargePicture;
+        public ImageSource ToolTipImage { get => (ImageSource)ToolTipPicture; set => ToolTipPicture = value; }
+        public ImageSource Image { get => (ImageSource)Picture; set => Picture = value; }
+        public ImageSource LargeImage { get => (ImageSource)LargePicture; set => LargePicture = value; }
         public ContextualHelp ContextualHelp { get; private set; }
         public void SetContextualHelp(ContextualHelp help) => ContextualHelp = help;
         internal abstract RibbonItem Create();
@@ -140,14 +142,16 @@ namespace Autodesk.Revit.UI
 
     public class ButtonBase : RibbonItem
     {
+        private object _image, _largeImage;
+
         internal ButtonBase(RibbonItemData data) : base(data)
         {
-            Image = data.Image;
-            LargeImage = data.LargeImage;
+            _image = data.Picture;
+            _largeImage = data.LargePicture;
         }
 
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        public ImageSource Image { get => (ImageSource)_image; set => _image = value; }
+        public ImageSource LargeImage { get => (ImageSource)_largeImage; set => _largeImage = value; }
     }
 
     public class PushButton : ButtonBase
