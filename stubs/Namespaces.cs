@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public MEPCurve(BuiltInCategory category) : base(category) { }
         public double Height { get; set; }
         public double Width { get; set; }
-        public double Diameter { get; set; }
     }
 
     public class AssemblyInstance : Element

@@ -57,7 +57,7 @@ internal static class Program
 
         var uiapp = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(doc) };
         uiapp.ActiveUIDocument.Application = uiapp;
-        host.ActivateView(doc, doc.ActiveView);
+        host.ActivateView(doc);
         var command = (IExternalCommand)assembly.CreateInstance(pressed.ClassName, true);
         var message = "";
         Console.WriteLine($"{pressed.ClassName}: {command.Execute(new ExternalCommandData(uiapp), ref message, new ElementSet())} {message}");

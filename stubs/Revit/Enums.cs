@@ -100,14 +100,10 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType { None, Integer, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section }
     public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, Section, Schedule }
     public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
     public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, ShadingWithEdges, Realistic }
     public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay }
     public enum WorksetKind { UserWorkset, FamilyWorkset, StandardWorkset, ViewWorkset, OtherWorkset }
-    public enum WallKind { Unknown, Basic, Curtain, Stacked }
     public enum ParameterType { Invalid, Text, Length, Area, Volume, Integer, Number, YesNo, BarDiameter }
-    public enum SolidCurveIntersectionMode { CurveSegmentsInside, CurveSegmentsOutside }
-    public enum SpatialElementBoundaryLocation { Finish, Center, CoreBoundary, CoreCenter }
 }

@@ -19,7 +19,6 @@ namespace Autodesk.Revit.DB
     public static class ModelPathUtils
     {
         public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
-        public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.UserVisiblePath;
     }
 
     public class OpenOptions

@@ -31,23 +31,12 @@ namespace Autodesk.Revit.DB
         }
 
         public FilteredElementCollector OfCategory(BuiltInCategory category) => WherePasses(new ElementCategoryFilter(category));
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => WherePasses(new ElementCategoryFilter(categoryId));
         public FilteredElementCollector OfClass(Type type) => WherePasses(new ElementClassFilter(type));
         public FilteredElementCollector WhereElementIsElementType() => WherePasses(new ElementIsElementTypeFilter());
         public FilteredElementCollector WhereElementIsNotElementType() => WherePasses(new ElementIsElementTypeFilter(true));
 
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids)
-        {
-            var items = _items;
-            _items = items.Where(e => !ids.Contains(e.Id));
-            return this;
-        }
-
         public IList<Element> ToElements() => _items.ToList();
-        public ICollection<ElementId> ToElementIds() => _items.Select(e => e.Id).ToList();
         public Element FirstElement() => _items.FirstOrDefault();
-        public ElementId FirstElementId() => _items.FirstOrDefault()?.Id;
-        public int GetElementCount() => _items.Count();
         public IEnumerator<Element> GetEnumerator() => _items.ToList().GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -57,7 +46,6 @@ namespace Autodesk.Revit.DB
         protected ElementFilter(bool inverted = false) { Inverted = inverted; }
         public bool Inverted { get; }
         public bool PassesFilter(Element element) => Passes(element) != Inverted;
-        public bool PassesFilter(Document document, ElementId id) => PassesFilter(document.GetElement(id));
         protected abstract bool Passes(Element element);
     }
 
@@ -67,14 +55,6 @@ namespace Autodesk.Revit.DB
         public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : base(inverted) { _category = (int)category; }
         public ElementCategoryFilter(ElementId categoryId, bool inverted = false) : base(inverted) { _category = categoryId.IntegerValue; }
         protected override bool Passes(Element e) => e.Category?.Id.IntegerValue == _category;
-    }
-
-    public class ElementMulticategoryFilter : ElementFilter
-    {
-        private readonly HashSet<int> _categories;
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories, bool inverted = false) : base(inverted) { _categories = new HashSet<int>(categories.Select(c => (int)c)); }
-        public ElementMulticategoryFilter(ICollection<ElementId> categories, bool inverted = false) : base(inverted) { _categories = new HashSet<int>(categories.Select(c => c.IntegerValue)); }
-        protected override bool Passes(Element e) => e.Category != null && _categories.Contains(e.Category.Id.IntegerValue);
     }
 
     public class ElementClassFilter : ElementFilter
@@ -94,23 +74,13 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<ElementFilter> _filters;
         public LogicalOrFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
-        public LogicalOrFilter(ElementFilter first, ElementFilter second) { _filters = new List<ElementFilter> { first, second }; }
         protected override bool Passes(Element e) => _filters.Any(f => f.PassesFilter(e));
-    }
-
-    public class LogicalAndFilter : ElementFilter
-    {
-        private readonly List<ElementFilter> _filters;
-        public LogicalAndFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
-        public LogicalAndFilter(ElementFilter first, ElementFilter second) { _filters = new List<ElementFilter> { first, second }; }
-        protected override bool Passes(Element e) => _filters.All(f => f.PassesFilter(e));
     }
 
     public class BoundingBoxIntersectsFilter : ElementFilter
     {
         private readonly Outline _outline;
         public BoundingBoxIntersectsFilter(Outline outline, bool inverted = false) : base(inverted) { _outline = outline; }
-        public BoundingBoxIntersectsFilter(Outline outline, double tolerance, bool inverted = false) : this(outline, inverted) { }
         protected override bool Passes(Element e) => e.get_BoundingBox(null) is { } b && _outline.Intersects(new Outline(b.Min, b.Max), 0);
     }
 
@@ -118,7 +88,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly Outline _outline;
         public BoundingBoxIsInsideFilter(Outline outline, bool inverted = false) : base(inverted) { _outline = outline; }
-        public BoundingBoxIsInsideFilter(Outline outline, double tolerance, bool inverted = false) : this(outline, inverted) { }
         protected override bool Passes(Element e) => e.get_BoundingBox(null) is { } b && _outline.Contains(b.Min, 0) && _outline.Contains(b.Max, 0);
     }
 
@@ -130,20 +99,10 @@ namespace Autodesk.Revit.DB
             && new Outline(_solid.Min, _solid.Max).Intersects(new Outline(b.Min, b.Max), 0);
     }
 
-    public class ElementIntersectsElementFilter : ElementFilter
-    {
-        private readonly Element _element;
-        public ElementIntersectsElementFilter(Element element, bool inverted = false) : base(inverted) { _element = element; }
-        protected override bool Passes(Element e) => e != _element && e.get_BoundingBox(null) is { } b && _element.get_BoundingBox(null) is { } o
-            && new Outline(o.Min, o.Max).Intersects(new Outline(b.Min, b.Max), 0);
-    }
-
     public class ElementParameterFilter : ElementFilter
     {
         private readonly List<FilterRule> _rules;
         public ElementParameterFilter(FilterRule rule, bool inverted = false) : base(inverted) { _rules = new List<FilterRule> { rule }; }
-        public ElementParameterFilter(IList<FilterRule> rules, bool inverted = false) : base(inverted) { _rules = rules.ToList(); }
-        public IList<FilterRule> GetRules() => _rules;
         protected override bool Passes(Element e) => _rules.All(r => r.ElementPasses(e));
     }
 
@@ -158,17 +117,8 @@ namespace Autodesk.Revit.DB
     public class FilterStringRule : FilterRule
     {
         private readonly Func<string, bool> _test;
-        internal FilterStringRule(ElementId parameterId, string value, Func<string, bool> test) : base(parameterId) { RuleString = value; _test = test; }
-        public string RuleString { get; }
+        internal FilterStringRule(ElementId parameterId, Func<string, bool> test) : base(parameterId) { _test = test; }
         public override bool ElementPasses(Element e) => Find(e) is { } p && _test(p.AsString() ?? p.AsValueString() ?? "");
-    }
-
-    public class FilterNumericRule : FilterRule
-    {
-        private readonly Func<double, bool> _test;
-        internal FilterNumericRule(ElementId parameterId, Func<double, bool> test) : base(parameterId) { _test = test; }
-        public override bool ElementPasses(Element e) => Find(e) is { } p
-            && _test(p.StorageType == StorageType.Integer ? p.AsInteger() : p.StorageType == StorageType.ElementId ? p.AsElementId().IntegerValue : p.AsDouble());
     }
 
     /// <summary>Parameter rules; a rule fails on an element without the parameter, as in Revit.</summary>
@@ -176,21 +126,8 @@ namespace Autodesk.Revit.DB
     {
         private static StringComparison Case(bool caseSensitive) => caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
 
-        public static FilterRule CreateEqualsRule(ElementId id, string value, bool caseSensitive = true)
-            => new FilterStringRule(id, value, s => string.Equals(s, value, Case(caseSensitive)));
-        public static FilterRule CreateNotEqualsRule(ElementId id, string value, bool caseSensitive = true)
-            => new FilterStringRule(id, value, s => !string.Equals(s, value, Case(caseSensitive)));
-        public static FilterRule CreateContainsRule(ElementId id, string value, bool caseSensitive = true)
-            => new FilterStringRule(id, value, s => s.IndexOf(value, Case(caseSensitive)) >= 0);
         public static FilterRule CreateNotContainsRule(ElementId id, string value, bool caseSensitive = true)
-            => new FilterStringRule(id, value, s => s.IndexOf(value, Case(caseSensitive)) < 0);
-        public static FilterRule CreateBeginsWithRule(ElementId id, string value, bool caseSensitive = true)
-            => new FilterStringRule(id, value, s => s.StartsWith(value, Case(caseSensitive)));
-        public static FilterRule CreateEqualsRule(ElementId id, int value) => new FilterNumericRule(id, v => v == value);
-        public static FilterRule CreateEqualsRule(ElementId id, double value, double epsilon) => new FilterNumericRule(id, v => Math.Abs(v - value) <= epsilon);
-        public static FilterRule CreateEqualsRule(ElementId id, ElementId value) => new FilterNumericRule(id, v => (int)v == value.IntegerValue);
-        public static FilterRule CreateGreaterRule(ElementId id, double value, double epsilon) => new FilterNumericRule(id, v => v > value + epsilon);
-        public static FilterRule CreateLessRule(ElementId id, double value, double epsilon) => new FilterNumericRule(id, v => v < value - epsilon);
+            => new FilterStringRule(id, s => s.IndexOf(value, Case(caseSensitive)) < 0);
     }
 
     public class ParameterFilterElement : Element
@@ -208,12 +145,6 @@ namespace Autodesk.Revit.DB
             element.SetElementFilter(filter);
             return element;
         }
-
-        public static ParameterFilterElement Create(Document doc, string name, ICollection<ElementId> categories)
-            => Create(doc, name, categories, null);
-
-        public ICollection<ElementId> GetCategories() => _categories.ToList();
-        public ElementFilter GetElementFilter() => _filter;
 
         public bool SetCategories(ICollection<ElementId> categories)
         {
@@ -233,12 +164,5 @@ namespace Autodesk.Revit.DB
 
         /// <summary>Stand-in: whether the filter applies to the element (its category and rules).</summary>
         public bool Matches(Element e) => e.Category != null && _categories.Contains(e.Category.Id) && (_filter == null || _filter.PassesFilter(e));
-    }
-
-    public class ExclusionFilter : ElementFilter
-    {
-        private readonly ICollection<ElementId> _ids;
-        public ExclusionFilter(ICollection<ElementId> ids) { _ids = ids; }
-        protected override bool Passes(Element e) => !_ids.Contains(e.Id);
     }
 }

@@ -29,8 +29,6 @@ namespace Autodesk.Revit.DB
         public XYZ Add(XYZ other) => this + other;
         public XYZ Subtract(XYZ other) => this - other;
         public XYZ Multiply(double k) => this * k;
-        public XYZ Divide(double k) => this / k;
-        public XYZ Negate() => -this;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public double GetLength() => Math.Sqrt(DotProduct(this));
@@ -38,7 +36,6 @@ namespace Autodesk.Revit.DB
         public double DistanceTo(XYZ o) => (this - o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => DistanceTo(o) < 1e-9;
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) < tolerance;
-        public double AngleTo(XYZ o) => Math.Acos(Math.Max(-1, Math.Min(1, DotProduct(o) / (GetLength() * o.GetLength()))));
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
     }
 
@@ -69,7 +66,6 @@ namespace Autodesk.Revit.DB
         public Outline(XYZ min, XYZ max) { MinimumPoint = min; MaximumPoint = max; }
         public XYZ MinimumPoint { get; set; }
         public XYZ MaximumPoint { get; set; }
-        public bool IsEmpty => MinimumPoint.X > MaximumPoint.X || MinimumPoint.Y > MaximumPoint.Y || MinimumPoint.Z > MaximumPoint.Z;
 
         public bool Contains(XYZ p, double tolerance) =>
             p.X >= MinimumPoint.X - tolerance && p.X <= MaximumPoint.X + tolerance &&
@@ -80,12 +76,6 @@ namespace Autodesk.Revit.DB
             MinimumPoint.X <= o.MaximumPoint.X + tolerance && o.MinimumPoint.X <= MaximumPoint.X + tolerance &&
             MinimumPoint.Y <= o.MaximumPoint.Y + tolerance && o.MinimumPoint.Y <= MaximumPoint.Y + tolerance &&
             MinimumPoint.Z <= o.MaximumPoint.Z + tolerance && o.MinimumPoint.Z <= MaximumPoint.Z + tolerance;
-
-        public void AddPoint(XYZ p)
-        {
-            MinimumPoint = new XYZ(Math.Min(MinimumPoint.X, p.X), Math.Min(MinimumPoint.Y, p.Y), Math.Min(MinimumPoint.Z, p.Z));
-            MaximumPoint = new XYZ(Math.Max(MaximumPoint.X, p.X), Math.Max(MaximumPoint.Y, p.Y), Math.Max(MaximumPoint.Z, p.Z));
-        }
     }
 
     public class Transform
@@ -95,34 +85,9 @@ namespace Autodesk.Revit.DB
         public XYZ BasisY { get; set; } = XYZ.BasisY;
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
         public static Transform Identity => new Transform();
-        public bool IsIdentity => Origin.IsAlmostEqualTo(XYZ.Zero) && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY);
         public static Transform CreateTranslation(XYZ vector) => new Transform { Origin = vector };
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
         public XYZ OfPoint(XYZ p) => Origin + OfVector(p);
-
-        public Transform Inverse
-        {
-            get
-            {
-                // Orthonormal bases only: the transpose undoes the rotation.
-                var t = new Transform
-                {
-                    BasisX = new XYZ(BasisX.X, BasisY.X, BasisZ.X),
-                    BasisY = new XYZ(BasisX.Y, BasisY.Y, BasisZ.Y),
-                    BasisZ = new XYZ(BasisX.Z, BasisY.Z, BasisZ.Z)
-                };
-                t.Origin = -t.OfVector(Origin);
-                return t;
-            }
-        }
-
-        public Transform Multiply(Transform right) => new Transform
-        {
-            Origin = OfPoint(right.Origin),
-            BasisX = OfVector(right.BasisX),
-            BasisY = OfVector(right.BasisY),
-            BasisZ = OfVector(right.BasisZ)
-        };
     }
 
     public abstract class GeometryObject { }
@@ -140,14 +105,11 @@ namespace Autodesk.Revit.DB
         private readonly GeometryElement _geometry;
         public GeometryInstance(GeometryElement geometry) { _geometry = geometry; }
         public GeometryElement GetInstanceGeometry() => _geometry;
-        public GeometryElement GetSymbolGeometry() => _geometry;
-        public Transform Transform => Transform.Identity;
     }
 
     public class Options
     {
         public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
         public ViewDetailLevel DetailLevel { get; set; }
         public View View { get; set; }
     }
@@ -156,7 +118,6 @@ namespace Autodesk.Revit.DB
     {
         public abstract XYZ GetEndPoint(int index);
         public double Length => GetEndPoint(0).DistanceTo(GetEndPoint(1));
-        public bool IsBound => true;
     }
 
     public class Line : Curve
@@ -164,7 +125,6 @@ namespace Autodesk.Revit.DB
         private readonly XYZ _start, _end;
         private Line(XYZ start, XYZ end) { _start = start; _end = end; }
         public static Line CreateBound(XYZ start, XYZ end) => new Line(start, end);
-        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, origin + direction);
         public XYZ Origin => _start;
         public XYZ Direction => (_end - _start).Normalize();
         public override XYZ GetEndPoint(int index) => index == 0 ? _start : _end;
@@ -203,23 +163,11 @@ namespace Autodesk.Revit.DB
 
         public XYZ Origin { get; }
         public XYZ FaceNormal { get; }
-        public XYZ XVector => _u;
-        public XYZ YVector => _v;
         public BoundingBoxUV GetBoundingBox() => new BoundingBoxUV(0, 0, _uLength, _vLength);
         public XYZ Evaluate(UV uv) => Origin + _u * uv.U + _v * uv.V;
-        public XYZ ComputeNormal(UV uv) => FaceNormal;
     }
 
-    public class FaceArray : List<Face>
-    {
-        public int Size => Count;
-        public Face get_Item(int index) => this[index];
-    }
-
-    public class EdgeArray : List<Curve>
-    {
-        public int Size => Count;
-    }
+    public class FaceArray : List<Face> { }
 
     /// <summary>A box-shaped solid with its six planar faces.</summary>
     public class Solid : GeometryObject
@@ -245,11 +193,7 @@ namespace Autodesk.Revit.DB
         internal XYZ Max { get; }
         public static Solid FromBox(XYZ min, XYZ max) => new Solid(min, max);
         public FaceArray Faces { get; }
-        public EdgeArray Edges => new EdgeArray();
         public double Volume => (Max.X - Min.X) * (Max.Y - Min.Y) * (Max.Z - Min.Z);
-        public double SurfaceArea => Faces.Sum(f => f.Area);
-        public XYZ ComputeCentroid() => (Min + Max) / 2;
-        public BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ { Min = Min, Max = Max };
 
         /// <summary>The part of the line inside the box (Liang-Barsky clipping).</summary>
         public SolidCurveIntersection IntersectWithCurve(Curve curve, SolidCurveIntersectionOptions options)
@@ -277,25 +221,17 @@ namespace Autodesk.Revit.DB
         private readonly Curve _segment;
         internal SolidCurveIntersection(Curve segment) { _segment = segment; }
         public int SegmentCount => _segment == null ? 0 : 1;
-        public Curve GetCurveSegment(int index) => _segment;
     }
 
-    public class SolidCurveIntersectionOptions
-    {
-        public SolidCurveIntersectionMode ResultType { get; set; }
-    }
+    public class SolidCurveIntersectionOptions { }
 
-    public class SpatialElementBoundaryOptions
-    {
-        public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; }
-    }
+    public class SpatialElementBoundaryOptions { }
 
     public class BoundarySegment
     {
         private readonly Curve _curve;
         public BoundarySegment(Curve curve) { _curve = curve; }
         public Curve GetCurve() => _curve;
-        public ElementId ElementId { get; set; } = ElementId.InvalidElementId;
     }
 
     public class ForgeTypeId
@@ -307,29 +243,11 @@ namespace Autodesk.Revit.DB
     public static class UnitTypeId
     {
         public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("mm");
-        public static ForgeTypeId Meters { get; } = new ForgeTypeId("m");
-        public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("m2");
-        public static ForgeTypeId CubicMeters { get; } = new ForgeTypeId("m3");
-        public static ForgeTypeId Degrees { get; } = new ForgeTypeId("deg");
     }
 
-    /// <summary>Revit keeps lengths in feet, areas in square feet, volumes in cubic feet and angles in radians.</summary>
+    /// <summary>Revit keeps lengths in feet.</summary>
     public static class UnitUtils
     {
-        private static double Factor(ForgeTypeId unit)
-        {
-            switch (unit.TypeId)
-            {
-                case "mm": return 304.8;
-                case "m": return 0.3048;
-                case "m2": return 0.09290304;
-                case "m3": return 0.028316846592;
-                case "deg": return 180 / Math.PI;
-                default: return 1;
-            }
-        }
-
-        public static double ConvertToInternalUnits(double value, ForgeTypeId unit) => value / Factor(unit);
-        public static double ConvertFromInternalUnits(double value, ForgeTypeId unit) => value * Factor(unit);
+        public static double ConvertToInternalUnits(double value, ForgeTypeId unit) => unit == UnitTypeId.Millimeters ? value / 304.8 : value;
     }
 }

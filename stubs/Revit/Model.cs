@@ -77,7 +77,6 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => _value is double d ? d : _value is int i ? i : 0;
         public int AsInteger() => _value is int i ? i : 0;
         public string AsString() => StorageType == StorageType.String ? (string)_value : null;
-        public ElementId AsElementId() => _value as ElementId ?? ElementId.InvalidElementId;
 
         public string AsValueString()
         {
@@ -120,14 +119,10 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public Document Document { get; internal set; }
         public Category Category { get; set; }
-        public string UniqueId => Id + "-" + GetType().Name;
-        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
         public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
-        public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
         public WorksetId WorksetId { get; set; } = new WorksetId(0);
         public Location Location { get; set; }
-        public bool Pinned { get; set; }
 
         public virtual string Name
         {
@@ -138,7 +133,6 @@ namespace Autodesk.Revit.DB
         public ParameterSet Parameters { get { var set = new ParameterSet(); set.AddRange(_parameters); return set; } }
         public ElementId GetTypeId() => TypeId;
         public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => _parameters.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter parameter) => _parameters.FirstOrDefault(p => p.Id.IntegerValue == (int)parameter);
         public Parameter get_Parameter(Guid guid) => _parameters.FirstOrDefault(p => p.GUID == guid);
 
@@ -174,7 +168,6 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
         public double GetMaterialVolume(ElementId materialId) => 0;
-        public ICollection<ElementId> GetDependentElements(ElementFilter filter) => new List<ElementId>();
     }
 
     public class ElementType : Element
@@ -191,8 +184,6 @@ namespace Autodesk.Revit.DB
         public FamilySymbol() { }
         public FamilySymbol(BuiltInCategory category) : base(category) { }
         public Family Family { get; set; }
-        public bool IsActive { get; private set; } = true;
-        public void Activate() => IsActive = true;
     }
 
     public class HostObject : Element
@@ -204,7 +195,6 @@ namespace Autodesk.Revit.DB
     public class WallType : ElementType
     {
         public WallType() : base(BuiltInCategory.OST_Walls) { }
-        public WallKind Kind { get; set; } = WallKind.Basic;
         public double Width { get; set; }
         public CompoundStructure CompoundStructure { get; set; }
         public CompoundStructure GetCompoundStructure() => CompoundStructure;
@@ -215,15 +205,7 @@ namespace Autodesk.Revit.DB
         public Wall() : base(BuiltInCategory.OST_Walls) { }
         public WallType WallType => Document?.GetElement(TypeId) as WallType;
         public double Width => WallType?.Width ?? 0;
-        public bool Flipped { get; set; }
-        public CurtainGrid CurtainGrid { get; set; }
         public override string Name { get => WallType?.Name ?? base.Name; set => base.Name = value; }
-    }
-
-    public class CurtainGrid
-    {
-        public ICollection<ElementId> GetPanelIds() => new List<ElementId>();
-        public ICollection<ElementId> GetMullionIds() => new List<ElementId>();
     }
 
     public class Floor : HostObject
@@ -239,17 +221,13 @@ namespace Autodesk.Revit.DB
         public Element Host { get; set; }
         public bool Mirrored { get; set; }
         public XYZ FacingOrientation { get; set; } = XYZ.BasisY;
-        public XYZ HandOrientation { get; set; } = XYZ.BasisX;
-        public FamilyInstance SuperComponent { get; set; }
         public override string Name { get => Symbol?.Name ?? base.Name; set => base.Name = value; }
-        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
     }
 
     public class Level : Element
     {
         public Level() : base(BuiltInCategory.OST_Levels) { }
         public double Elevation { get; set; }
-        public double ProjectElevation => Elevation;
     }
 
     public class Grid : Element
@@ -263,7 +241,6 @@ namespace Autodesk.Revit.DB
         public BasePoint() : base(BuiltInCategory.OST_ProjectBasePoint) { }
         public bool IsShared { get; set; }
         public XYZ Position { get; set; } = XYZ.Zero;
-        public XYZ SharedPosition { get; set; } = XYZ.Zero;
         public bool Clipped { get; set; }
         public static BasePoint GetProjectBasePoint(Document doc) => doc.OfType<BasePoint>().FirstOrDefault(b => !b.IsShared);
         public static BasePoint GetSurveyPoint(Document doc) => doc.OfType<BasePoint>().FirstOrDefault(b => b.IsShared);
@@ -275,8 +252,6 @@ namespace Autodesk.Revit.DB
         public List<ElementId> MemberIds { get; } = new List<ElementId>();
         public IList<ElementId> GetMemberIds() => MemberIds;
     }
-
-    public class GroupType : ElementType { }
 
     public class InsulationLiningBase : Element
     {
@@ -294,29 +269,11 @@ namespace Autodesk.Revit.DB
         public Transform GetTotalTransform() => Transform;
     }
 
-    public class RevitLinkType : ElementType { }
-
     public class ProjectLocation : Element
     {
-        public ProjectPosition Position { get; set; } = new ProjectPosition(0, 0, 0, 0);
-        public ProjectPosition GetProjectPosition(XYZ point) => Position;
         public Transform Transform { get; set; } = Transform.Identity;
         public Transform GetTransform() => Transform;
     }
-
-    public class ProjectPosition
-    {
-        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle)
-        { EastWest = eastWest; NorthSouth = northSouth; Elevation = elevation; Angle = angle; }
-        public double EastWest { get; }
-        public double NorthSouth { get; }
-        public double Elevation { get; }
-        public double Angle { get; }
-    }
-
-    public class ProjectLocationSet : List<ProjectLocation> { }
-
-    public class Material : Element { }
 
     public class FillPatternElement : Element { }
 
@@ -337,16 +294,8 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document _doc;
         public FilteredWorksetCollector(Document doc) { _doc = doc; }
-        public FilteredWorksetCollector OfKind(WorksetKind kind) => this;
         public IEnumerator<Workset> GetEnumerator() => _doc.Worksets.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class WorksetTable
-    {
-        private readonly Document _doc;
-        internal WorksetTable(Document doc) { _doc = doc; }
-        public Workset GetWorkset(WorksetId id) => _doc.Worksets.FirstOrDefault(w => w.Id == id);
     }
 
     public partial class Document : IEnumerable<Element>
@@ -359,14 +308,11 @@ namespace Autodesk.Revit.DB
 
         public string Title { get; set; }
         public string PathName { get; set; } = "";
-        public bool IsLinked { get; set; }
-        public bool IsWorkshared => Worksets.Count > 0;
         public bool IsModifiable => OpenTransaction != null;
         public Application Application { get; set; } = new Application();
         public List<Workset> Worksets { get; } = new List<Workset>();
         public View ActiveView { get; set; }
         public ProjectLocation ActiveProjectLocation { get; set; } = new ProjectLocation();
-        public ProjectLocationSet ProjectLocations => new ProjectLocationSet { ActiveProjectLocation };
         public BindingMap ParameterBindings { get; } = new BindingMap();
 
         /// <summary>Stand-in: puts an element into the document and gives it an id.</summary>
@@ -386,9 +332,7 @@ namespace Autodesk.Revit.DB
         }
 
         public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
-        public Element GetElement(string uniqueId) => _elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
         public Element GetElement(Reference reference) => GetElement(reference?.ElementId);
-        public WorksetTable GetWorksetTable() => new WorksetTable(this);
 
         public ICollection<ElementId> Delete(ElementId id)
         {
@@ -405,7 +349,6 @@ namespace Autodesk.Revit.DB
         public Room GetRoomAtPoint(XYZ point) => this.OfType<Room>().FirstOrDefault(r => r.get_BoundingBox(null) is { } b
             && point.X >= b.Min.X && point.X <= b.Max.X && point.Y >= b.Min.Y && point.Y <= b.Max.Y && point.Z >= b.Min.Z && point.Z <= b.Max.Z);
 
-        public void Regenerate() { }
         public Creation.ItemFactory Create => new Creation.ItemFactory(this);
         public bool Close(bool saveModified) => true;
 
@@ -469,21 +412,11 @@ namespace Autodesk.Revit.DB
             return _status = TransactionStatus.RolledBack;
         }
 
-        public bool HasStarted() => _status == TransactionStatus.Started;
-        public TransactionStatus GetStatus() => _status;
 
         public void Dispose()
         {
             if (_status == TransactionStatus.Started) RollBack();
         }
-    }
-
-    public class SubTransaction : IDisposable
-    {
-        public SubTransaction(Document doc) { }
-        public TransactionStatus Start() => TransactionStatus.Started;
-        public TransactionStatus Commit() => TransactionStatus.Committed;
-        public void Dispose() { }
     }
 
     public class BindingMap : Dictionary<Definition, Binding>
@@ -492,10 +425,9 @@ namespace Autodesk.Revit.DB
         public bool Insert(Definition key, Binding binding) { this[key] = binding; return true; }
     }
 
-    public class Binding
-    {
-        public CategorySet Categories { get; } = new CategorySet();
-    }
+
+
+    public class Binding { }
 
     public class InstanceBinding : Binding { }
     public class TypeBinding : Binding { }
@@ -508,7 +440,6 @@ namespace Autodesk.Revit.DB
         public bool MoveNext() => ++_index < _items.Count;
         public void Reset() => _index = -1;
         public Definition Key => _items[_index].Key;
-        public Binding Current => _items[_index].Value;
     }
 
     public abstract class Location { }
@@ -517,7 +448,6 @@ namespace Autodesk.Revit.DB
     {
         public LocationPoint(XYZ point) { Point = point; }
         public XYZ Point { get; set; }
-        public double Rotation { get; set; }
     }
 
     public class LocationCurve : Location
@@ -530,7 +460,6 @@ namespace Autodesk.Revit.DB
     {
         public Reference(Element element) { ElementId = element.Id; }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId { get; set; } = ElementId.InvalidElementId;
     }
 }
 
@@ -562,8 +491,4 @@ namespace Autodesk.Revit.DB.Architecture
         }
     }
 
-    public class Railing : Element { }
-    public class Stairs : Element { }
-    public class StairsRun : Element { }
-    public class StairsLanding : Element { }
 }

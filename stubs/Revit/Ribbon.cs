@@ -14,7 +14,6 @@ namespace Autodesk.Revit.UI
     {
         private readonly Dictionary<string, List<RibbonPanel>> _tabs = new Dictionary<string, List<RibbonPanel>>();
 
-        public ApplicationServices.ControlledApplication ControlledApplication { get; } = new ApplicationServices.ControlledApplication();
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
         public IEnumerable<string> Tabs => _tabs.Keys;
 
@@ -37,7 +36,7 @@ namespace Autodesk.Revit.UI
             _tabs.TryGetValue(tabName, out var panels) ? panels.ToList() : throw new Exceptions.ArgumentException("Нет вкладки: " + tabName);
 
         /// <summary>Stand-in: what Revit does when the user switches views.</summary>
-        public void ActivateView(Document document, View view) => ViewActivated?.Invoke(this, new ViewActivatedEventArgs(document, view, null));
+        public void ActivateView(Document document) => ViewActivated?.Invoke(this, new ViewActivatedEventArgs(document));
     }
 
     public class RibbonPanel
@@ -45,9 +44,6 @@ namespace Autodesk.Revit.UI
         private readonly List<RibbonItem> _items = new List<RibbonItem>();
         internal RibbonPanel(string name) { Name = name; }
         public string Name { get; }
-        public string Title { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         public IList<RibbonItem> GetItems() => _items.ToList();
         public void AddSeparator() { }
         public RibbonItem AddItem(RibbonItemData data) => Keep(data.Create());

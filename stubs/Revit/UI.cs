@@ -10,7 +10,6 @@ namespace Autodesk.Revit.DB
 {
     public class ElementSet : List<Element>
     {
-        public int Size => Count;
         public void Insert(Element element) => Add(element);
     }
 }
@@ -67,18 +66,11 @@ namespace Autodesk.Revit.ApplicationServices
 {
     public partial class Application
     {
-        public string VersionNumber { get; set; } = "2024";
-        public string Username { get; set; } = Environment.UserName;
         /// <summary>Stand-in: documents that OpenDocumentFile finds by path.</summary>
         public Dictionary<string, Document> Files { get; } = new Dictionary<string, Document>();
 
         public Document OpenDocumentFile(string path) =>
             Files.TryGetValue(path, out var doc) ? doc : throw new Exceptions.ArgumentException("Файл не найден: " + path);
-    }
-
-    public class ControlledApplication
-    {
-        public string VersionNumber => "2024";
     }
 }
 
@@ -93,8 +85,6 @@ namespace Autodesk.Windows
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Element, Face, Edge, PointOnElement, LinkedElement }
-
     public interface ISelectionFilter
     {
         bool AllowElement(Element elem);
@@ -106,21 +96,11 @@ namespace Autodesk.Revit.UI.Selection
         private readonly UIDocument _uidoc;
         private ICollection<ElementId> _ids = new List<ElementId>();
         internal Selection(UIDocument uidoc) { _uidoc = uidoc; }
-        public ICollection<ElementId> GetElementIds() => _ids.ToList();
         public void SetElementIds(ICollection<ElementId> ids) => _ids = ids.ToList();
 
         /// <summary>Picking in the stand-in takes the current selection that the filter allows.</summary>
         public IList<Element> PickElementsByRectangle(ISelectionFilter filter, string prompt) =>
             _ids.Select(_uidoc.Document.GetElement).Where(e => e != null && filter.AllowElement(e)).ToList();
-
-        public IList<Reference> PickObjects(ObjectType type, ISelectionFilter filter, string prompt) =>
-            PickElementsByRectangle(filter, prompt).Select(e => new Reference(e)).ToList();
-
-        public IList<Reference> PickObjects(ObjectType type, string prompt) =>
-            _ids.Select(_uidoc.Document.GetElement).Where(e => e != null).Select(e => new Reference(e)).ToList();
-
-        public Reference PickObject(ObjectType type, string prompt) =>
-            PickObjects(type, prompt).FirstOrDefault() ?? throw new Exceptions.OperationCanceledException("Выбор отменён");
     }
 }
 
@@ -128,11 +108,8 @@ namespace Autodesk.Revit.UI.Events
 {
     public class ViewActivatedEventArgs : EventArgs
     {
-        public ViewActivatedEventArgs(Document document, View current, View previous)
-        { Document = document; CurrentActiveView = current; PreviousActiveView = previous; }
+        public ViewActivatedEventArgs(Document document) { Document = document; }
         public Document Document { get; }
-        public View CurrentActiveView { get; }
-        public View PreviousActiveView { get; }
     }
 }
 
@@ -201,8 +178,6 @@ namespace Autodesk.Revit.UI
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
-        public View View => Application.ActiveUIDocument?.ActiveView;
     }
 
     public class UIApplication
@@ -246,9 +221,6 @@ namespace Autodesk.Revit.UI
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
     public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
 
-    [Flags]
-    public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
-
     public class TaskDialog
     {
         /// <summary>Stand-in: the answers the host gives to the next dialogs; an empty queue answers Close.</summary>
@@ -261,18 +233,14 @@ namespace Autodesk.Revit.UI
         public string Title { get; set; }
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
-        public string FooterText { get; set; }
         public string ExpandedContent { get; set; }
         public bool TitleAutoPrefix { get; set; } = true;
         public TaskDialogIcon MainIcon { get; set; }
-        public TaskDialogCommonButtons CommonButtons { get; set; }
-        public TaskDialogResult DefaultButton { get; set; }
         public void AddCommandLink(TaskDialogCommandLinkId id, string text) => _links.Add($"[{(int)id - 1000}] {text}");
-        public void AddCommandLink(TaskDialogCommandLinkId id, string text, string supportingText) => AddCommandLink(id, text);
 
         public TaskDialogResult Show()
         {
-            var text = string.Join(Environment.NewLine, new[] { Title, MainInstruction, MainContent, FooterText }.Concat(_links)
+            var text = string.Join(Environment.NewLine, new[] { Title, MainInstruction, MainContent, ExpandedContent }.Concat(_links)
                 .Where(s => !string.IsNullOrEmpty(s)));
             Shown.Add(text);
             Console.WriteLine("[TaskDialog] " + text);
@@ -280,8 +248,5 @@ namespace Autodesk.Revit.UI
         }
 
         public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
-
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
-            new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
     }
 }

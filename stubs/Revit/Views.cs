@@ -8,14 +8,13 @@ namespace Autodesk.Revit.DB
 {
     public class View : Element
     {
+        public View() : base(BuiltInCategory.OST_Views) { }
+
         private readonly Dictionary<ElementId, bool> _filters = new Dictionary<ElementId, bool>();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> _overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
         private bool _annotationHidden, _modelHidden;
         private DisplayStyle _displayStyle;
 
-        public View() : base(BuiltInCategory.OST_Views) { }
-
-        public ViewType ViewType { get; set; } = ViewType.FloorPlan;
         public bool IsTemplate { get; set; }
         public HashSet<ElementId> HiddenElementIds { get; } = new HashSet<ElementId>();
         public HashSet<ElementId> HiddenCategoryIds { get; } = new HashSet<ElementId>();
@@ -79,12 +78,6 @@ namespace Autodesk.Revit.DB
             Document?.Change(() => added.ForEach(i => HiddenElementIds.Remove(i)));
         }
 
-        public void UnhideElements(ICollection<ElementId> ids)
-        {
-            var removed = ids.Where(HiddenElementIds.Remove).ToList();
-            Document?.Change(() => removed.ForEach(i => HiddenElementIds.Add(i)));
-        }
-
         public bool CanCategoryBeHidden(ElementId categoryId) => categoryId.IntegerValue != (int)BuiltInCategory.OST_Views;
 
         public void SetCategoryHidden(ElementId categoryId, bool hide)
@@ -94,7 +87,6 @@ namespace Autodesk.Revit.DB
                 () => { if (had) HiddenCategoryIds.Add(categoryId); else HiddenCategoryIds.Remove(categoryId); });
         }
 
-        public bool GetCategoryHidden(ElementId categoryId) => HiddenCategoryIds.Contains(categoryId);
 
         public void AddFilter(ElementId filterId)
         {
@@ -102,8 +94,6 @@ namespace Autodesk.Revit.DB
             Change(() => _filters[filterId] = true, () => _filters.Remove(filterId));
         }
 
-        public ICollection<ElementId> GetFilters() => _filters.Keys.ToList();
-        public bool GetFilterVisibility(ElementId filterId) => _filters[filterId];
 
         public void SetFilterVisibility(ElementId filterId, bool visible)
         {
@@ -124,7 +114,6 @@ namespace Autodesk.Revit.DB
     public class View3D : View
     {
         private BoundingBoxXYZ _sectionBox;
-        public View3D() { ViewType = ViewType.ThreeD; }
         public bool IsPerspective { get; set; }
         public bool IsSectionBoxActive { get; set; }
 
@@ -146,13 +135,9 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ViewPlan : View { }
-
     public class ViewSchedule : View
     {
-        public ViewSchedule() { ViewType = ViewType.Schedule; }
-        public ElementId CategoryId { get; private set; }
-        public static ViewSchedule CreateSchedule(Document doc, ElementId categoryId) => doc.New(new ViewSchedule { CategoryId = categoryId });
+        public static ViewSchedule CreateSchedule(Document doc, ElementId categoryId) => doc.New(new ViewSchedule());
     }
 
     public class ViewFamilyType : ElementType
@@ -162,22 +147,17 @@ namespace Autodesk.Revit.DB
 
     public class OverrideGraphicSettings
     {
-        public Color SurfaceForegroundPatternColor { get; private set; } = Color.InvalidColorValue;
+        public Color SurfaceForegroundPatternColor { get; private set; }
         public ElementId SurfaceForegroundPatternId { get; private set; } = ElementId.InvalidElementId;
-        public Color ProjectionLineColor { get; private set; } = Color.InvalidColorValue;
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) { SurfaceForegroundPatternColor = color; return this; }
         public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) { SurfaceForegroundPatternId = id ?? ElementId.InvalidElementId; return this; }
-        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
     }
 
     public class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; IsValid = true; }
-        private Color() { }
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid { get; }
-        public static Color InvalidColorValue => new Color();
     }
 }
