@@ -52,7 +52,10 @@ namespace Concept
                 // One success line is logged only when both lists are empty; otherwise each
                 // non-empty list gets its own error entry with element ids for selection.
                 if (list.Count == 0 && list2.Count == 0)
+                {
                     Log.Add("Ошибок не обнаружено");
+                    Correct = true;
+                }
                 else
                 {
 

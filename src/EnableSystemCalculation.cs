@@ -35,7 +35,7 @@ namespace Concept
                 TaskDialogResult dialogResult = TaskDialogResult.Cancel;
                 TurnOffSystem turnOffSystem = new TurnOffSystem();
                 // System types are element types, so instances are excluded. A nonzero
-                // calculate-losses value means the calculation is on.
+                // calculation value means the calculation is on.
                 List<Element> pipeList = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_PipingSystem)
                     .WhereElementIsElementType()
@@ -48,8 +48,8 @@ namespace Concept
 
                 // Both lists go into one result so the message names pipe and duct types together.
                 // A type without this parameter throws and gives Failed.
-                pipeList.Where(it => it.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_CALCULATE_LOSSES).AsInteger() != 0).ToList().ForEach(it => mepSystemTypes.Add(it));
-                ductList.Where(it => it.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_CALCULATE_LOSSES).AsInteger() != 0).ToList().ForEach(it => mepSystemTypes.Add(it));
+                pipeList.Where(it => it.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_CALCULATION_PARAM).AsInteger() != 0).ToList().ForEach(it => mepSystemTypes.Add(it));
+                ductList.Where(it => it.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_CALCULATION_PARAM).AsInteger() != 0).ToList().ForEach(it => mepSystemTypes.Add(it));
 
                 if (mepSystemTypes.Count != 0)
                 {

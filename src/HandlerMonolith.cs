@@ -217,16 +217,9 @@ namespace Concept
             {
                 if (SilenceMode) 
                 {
-                    // This branch runs only when the count is zero, so the inner count test always
-                    // takes the "all ok" path.
-                    if (idlist.Count() > 0) Log.Add($"Элементы которые не принадлежат рабочему набору", idlist);
-                    else
-                    {
-                        Log.Add("Все ок");
-                        // Correct is passed by reference, so the caller sees this value.
-                        Correct = true;
-                    }
-                    
+                    Log.Add("Все ок");
+                    // Correct is passed by reference, so the caller sees this value.
+                    Correct = true;
                 }
 
 
@@ -239,6 +232,7 @@ namespace Concept
             {
                 if (SilenceMode)
                 {
+                    Log.Add($"Элементы которые не принадлежат рабочему набору", idlist);
                     return;
                 }
                 else

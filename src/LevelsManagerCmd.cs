@@ -30,13 +30,11 @@ namespace Concept
                     try 
                     {
                
-                        // Levels sorted by their parameter value so the window lists them in that
-                        // order; a level lacking the parameter would throw on AsDouble and land in
-                        // the catch below.
+                        // Levels sorted by elevation so the window lists them in that order.
                         var floors = new FilteredElementCollector(doc)
                        .OfCategory(BuiltInCategory.OST_Levels)
                        .WhereElementIsNotElementType()
-                       .OrderBy(it => it.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble()).ToList();
+                       .OrderBy(it => ((Level)it).Elevation).ToList();
 
                         // SilenceMode, Log and Correct come from CmdBaseClass, so the window
                         // reports into the shared log instead of only on screen.

@@ -79,7 +79,7 @@ namespace Concept
                     td = Features.CreateTaskDialog("Общие координаты", "Следующие связи в проекте подгружены не по общим координатам:", listElements ,TaskDialogIcon.TaskDialogIconWarning);
                     if (SilenceMode)
                     {
-                        Log.Add($"Следующие связи в проекте подгружены не по общим координатам: {listElements}", links.Select(it => it.Id));
+                        Log.Add($"Следующие связи в проекте подгружены не по общим координатам: {listElements}", elems.Select(it => it.Id));
                     }
                     else
                     {

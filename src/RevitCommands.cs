@@ -103,9 +103,9 @@ namespace Concept
                         }
                         else
                         {
-                            double floorWidth = slope.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).AsDouble();                            
+                            double floorWidth = slope.get_Parameter(BuiltInParameter.HOST_PERIMETER_COMPUTED).AsDouble();                            
                             double floorArea = slope.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
-                            // Solves x² − (thickness/2)·x + area = 0 and keeps the larger root.
+                            // Solves x² − (perimeter/2)·x + area = 0 and keeps the larger root.
                             // Roots.Max() throws on an empty list, which the outer catch then
                             // reports in the log window.
                             List<double> roots = Features.FindRootsQuadraticEquation(1, -0.5*floorWidth , floorArea);

@@ -34,40 +34,48 @@ namespace Concept.CP_CA.Checking.DoorHostCheck
             {
                 List<ElementId> wrongIds = FindWrongElements(doc);
 
-                // Silent mode writes to Log and never shows a dialog or touches views.
-                if (SilenceMode)
+                if (wrongIds.Count == 0)
                 {
-                    if (wrongIds.Count > 0)
+                    Log.Add("Всё ок");
+                    if (SilenceMode)
                     {
-                        Log.Add($"Двери, окна и витражи вне кладочного слоя стены: {wrongIds.Count}", LogStatus.Error, wrongIds);
+                        Correct = true;
                         return Result.Succeeded;
                     }
-                    Log.Add("Всё ок");
-                    Correct = true;
+                    OpenLog();
+                    KLogger.SendLog(funcName, doc, true);
+                    return Result.Succeeded;
+                }
+
+                Log.Add($"Двери, окна и витражи вне кладочного слоя стены: {wrongIds.Count}", LogStatus.Error, wrongIds);
+
+                // Silent mode only logs, never shows a dialog or touches views, and Correct stays false.
+                if (SilenceMode)
+                {
                     return Result.Succeeded;
                 }
 
                 TaskDialog td = Features.CreateTaskDialog("Проверка основы",
                     "Количество дверей, окон и витражей вне кладочного слоя стены:", wrongIds.Count.ToString(),
                     TaskDialogIcon.TaskDialogIconInformation);
-                if (wrongIds.Count > 0)
+                td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Изолировать на активном виде");
+                if (td.Show() != TaskDialogResult.CommandLink1)
                 {
-                    td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Изолировать на активном виде");
+                    OpenLog();
+                    KLogger.SendLog(funcName, doc, true);
+                    return Result.Cancelled;
                 }
 
-                if (td.Show() == TaskDialogResult.CommandLink1)
+                // Temporary isolation is a document change, so it needs an open transaction. It
+                // is applied to the view that was active when the command started.
+                using (Transaction t = new Transaction(doc))
                 {
-                    // Temporary isolation is a document change, so it needs an open transaction. It
-                    // is applied to the view that was active when the command started.
-                    using (Transaction t = new Transaction(doc))
-                    {
-                        t.Start("DoorHostCheck");
-                        view.IsolateElementsTemporary(wrongIds);
-                        t.Commit();
-                    }
+                    t.Start("DoorHostCheck");
+                    view.IsolateElementsTemporary(wrongIds);
+                    t.Commit();
                 }
 
-                if (!SilenceMode) KLogger.SendLog(funcName, doc, true);
+                KLogger.SendLog(funcName, doc, true);
                 return Result.Succeeded;
             }
             catch (Exception ex)
