@@ -44,7 +44,7 @@ internal static class Program
             return 1;
         }
 
-        // A small model: two levels, a masonry wall with a door in it, a window.
+        // A small model: two levels, a 3D view, a masonry wall with a door in it.
         var doc = new Document("Пример");
         doc.Add(new Level { Name = "Этаж 01 (отм. +0,000)", Elevation = 0 });
         doc.Add(new Level { Name = "Этаж 02 (отм. +3,300)", Elevation = 3300 / 304.8 });

@@ -1,7 +1,7 @@
 // Stand-in for the Revit host's API (Autodesk.Revit.DB): not Revit, a plain in-memory model written from
 // Concept's callers. A Document holds elements; parameters hold values; changes need a started Transaction and a
 // transaction disposed without Commit undoes them. Tests and the example fill a document with Document.Add and
-// Element.AddParameter / SetBox.
+// Element.AddParameter / SetBox / MaterialIds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -166,8 +166,10 @@ namespace Autodesk.Revit.DB
             return geometry;
         }
 
-        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
-        public double GetMaterialVolume(ElementId materialId) => 0;
+        /// <summary>Stand-in: the ids of the element's materials; each of them fills the element's solid.</summary>
+        public List<ElementId> MaterialIds { get; } = new List<ElementId>();
+        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => returnPaintMaterials ? new List<ElementId>() : MaterialIds.ToList();
+        public double GetMaterialVolume(ElementId materialId) => MaterialIds.Contains(materialId) ? get_Geometry(null).OfType<Solid>().Sum(s => s.Volume) : 0;
     }
 
     public class ElementType : Element

@@ -62,19 +62,14 @@ namespace Concept.Tests
         }
 
         [Fact]
-        public void CopyId_LogsIdsOfElementsShownOnActiveView()
+        public void CopyId_GetsElementsShownOnActiveView()
         {
             var wall = _s.Doc.Add(new Wall());
             var floor = _s.Doc.Add(new Floor());
             _s.Doc.ActiveView.HiddenElementIds.Add(_s.Doc.Add(new Wall()).Id);
             _s.Doc.Add(new WallType());
-            var log = new LogService();
 
-            log.Add("Элементы на активном виде:", Features.GetElementsInActiveView(_s.Doc).Select(el => el.Id));
-            log.Add("Готово");
-
-            Assert.Equal($"{wall.Id}, {floor.Id}", log.Id);
-            Assert.Equal("Элементы на активном виде:, Готово", log.Text);
+            Assert.Equal(new Element[] { wall, floor }, Features.GetElementsInActiveView(_s.Doc));
         }
     }
 }
