@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ConnectorProfileType { Invalid, Round, Rectangular, Oval }
+    public enum ConnectorProfileType { Invalid, Round, Rectangular }
 
     public class MEPCurveType : ElementType
     {
@@ -35,7 +35,6 @@ namespace Autodesk.Revit.DB
     public class CompoundStructureLayer
     {
         public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
-        public double Width { get; set; }
     }
 
     public class CompoundStructure

@@ -4,7 +4,6 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory
     {
-        INVALID = -1,
         OST_Casework = -2000001,
         OST_Ceilings = -2000002,
         OST_Columns = -2000003,
@@ -49,7 +48,6 @@ namespace Autodesk.Revit.DB
         OST_Rooms = -2000042,
         OST_RvtLinks = -2000043,
         OST_SecurityDevices = -2000044,
-        OST_SharedBasePoint = -2000045,
         OST_SpecialityEquipment = -2000046,
         OST_Stairs = -2000047,
         OST_StairsLandings = -2000048,
@@ -98,12 +96,12 @@ namespace Autodesk.Revit.DB
         WINDOW_WIDTH = -1000029
     }
 
-    public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, Section, Schedule }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
-    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, ShadingWithEdges, Realistic }
-    public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay }
-    public enum WorksetKind { UserWorkset, FamilyWorkset, StandardWorkset, ViewWorkset, OtherWorkset }
-    public enum ParameterType { Invalid, Text, Length, Area, Volume, Integer, Number, YesNo, BarDiameter }
+    public enum StorageType { Integer, Double, String, ElementId }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
+    public enum ViewFamily { Invalid, ThreeDimensional }
+    public enum ViewDetailLevel { Undefined, Fine }
+    public enum DisplayStyle { Undefined, Shading }
+    public enum TemporaryViewMode { TemporaryHideIsolate }
+    public enum WorksetKind { UserWorkset }
+    public enum ParameterType { Invalid, BarDiameter }
 }

@@ -6,8 +6,8 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum DetachFromCentralOption { DoNotDetach, DetachAndPreserveWorksets, DetachAndDiscardWorksets }
-    public enum NavisworksExportScope { Model, View, SelectedElements }
+    public enum DetachFromCentralOption { DoNotDetach, DetachAndPreserveWorksets }
+    public enum NavisworksExportScope { Model, View }
     public enum NavisworksCoordinates { Internal, Shared }
 
     public class ModelPath

@@ -53,7 +53,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly int _category;
         public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : base(inverted) { _category = (int)category; }
-        public ElementCategoryFilter(ElementId categoryId, bool inverted = false) : base(inverted) { _category = categoryId.IntegerValue; }
         protected override bool Passes(Element e) => e.Category?.Id.IntegerValue == _category;
     }
 

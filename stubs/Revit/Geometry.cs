@@ -8,7 +8,6 @@ namespace Autodesk.Revit.DB
 {
     public class XYZ
     {
-        public XYZ() : this(0, 0, 0) { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
         public double X { get; }
         public double Y { get; }
@@ -28,13 +27,11 @@ namespace Autodesk.Revit.DB
 
         public XYZ Add(XYZ other) => this + other;
         public XYZ Subtract(XYZ other) => this - other;
-        public XYZ Multiply(double k) => this * k;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public double GetLength() => Math.Sqrt(DotProduct(this));
         public XYZ Normalize() => this / GetLength();
         public double DistanceTo(XYZ o) => (this - o).GetLength();
-        public bool IsAlmostEqualTo(XYZ o) => DistanceTo(o) < 1e-9;
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => DistanceTo(o) < tolerance;
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
     }
@@ -57,7 +54,6 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
-        public Transform Transform { get; set; } = Transform.Identity;
         public bool Enabled { get; set; } = true;
     }
 
@@ -111,13 +107,11 @@ namespace Autodesk.Revit.DB
     {
         public bool ComputeReferences { get; set; }
         public ViewDetailLevel DetailLevel { get; set; }
-        public View View { get; set; }
     }
 
     public abstract class Curve : GeometryObject
     {
         public abstract XYZ GetEndPoint(int index);
-        public double Length => GetEndPoint(0).DistanceTo(GetEndPoint(1));
     }
 
     public class Line : Curve

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Architecture;
 using ModificationOutsideTransactionException = Autodesk.Revit.Exceptions.ModificationOutsideTransactionException;
 
@@ -14,11 +13,9 @@ namespace Autodesk.Revit.DB
     public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
     {
         public ElementId(int id) { IntegerValue = id; }
-        public ElementId(long id) : this((int)id) { }
         public ElementId(BuiltInCategory category) : this((int)category) { }
         public ElementId(BuiltInParameter parameter) : this((int)parameter) { }
         public int IntegerValue { get; }
-        public long Value => IntegerValue;
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
         public bool Equals(ElementId other) => other is not null && other.IntegerValue == IntegerValue;
         public override bool Equals(object obj) => Equals(obj as ElementId);
@@ -35,14 +32,9 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public BuiltInCategory BuiltInCategory { get; }
         public string Name => BuiltInCategory.ToString().Substring(4);
-        public static Category GetCategory(Document doc, BuiltInCategory category) => new Category(category);
-        public static Category GetCategory(Document doc, ElementId id) => new Category((BuiltInCategory)id.IntegerValue);
     }
 
-    public class CategorySet : List<Category>
-    {
-        public void Insert(Category category) => Add(category);
-    }
+    public class CategorySet : List<Category> { }
 
     public class Definition
     {
@@ -69,7 +61,6 @@ namespace Autodesk.Revit.DB
         public Definition Definition { get; }
         public ElementId Id { get; }
         public Guid GUID { get; }
-        public bool IsShared => GUID != Guid.Empty;
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
         public bool HasValue => _value != null;
@@ -92,7 +83,6 @@ namespace Autodesk.Revit.DB
         public bool Set(string value) => Write(StorageType.String, value);
         public bool Set(double value) => Write(StorageType.Double, value);
         public bool Set(int value) => StorageType == StorageType.Double ? Write(StorageType.Double, (double)value) : Write(StorageType.Integer, value);
-        public bool Set(ElementId value) => Write(StorageType.ElementId, value);
 
         private bool Write(StorageType type, object value)
         {
@@ -181,21 +171,18 @@ namespace Autodesk.Revit.DB
 
     public class FamilySymbol : ElementType
     {
-        public FamilySymbol() { }
         public FamilySymbol(BuiltInCategory category) : base(category) { }
         public Family Family { get; set; }
     }
 
     public class HostObject : Element
     {
-        public HostObject() { }
         public HostObject(BuiltInCategory category) : base(category) { }
     }
 
     public class WallType : ElementType
     {
         public WallType() : base(BuiltInCategory.OST_Walls) { }
-        public double Width { get; set; }
         public CompoundStructure CompoundStructure { get; set; }
         public CompoundStructure GetCompoundStructure() => CompoundStructure;
     }
@@ -204,7 +191,6 @@ namespace Autodesk.Revit.DB
     {
         public Wall() : base(BuiltInCategory.OST_Walls) { }
         public WallType WallType => Document?.GetElement(TypeId) as WallType;
-        public double Width => WallType?.Width ?? 0;
         public override string Name { get => WallType?.Name ?? base.Name; set => base.Name = value; }
     }
 
@@ -215,7 +201,6 @@ namespace Autodesk.Revit.DB
 
     public class FamilyInstance : Element
     {
-        public FamilyInstance() { }
         public FamilyInstance(BuiltInCategory category) : base(category) { }
         public FamilySymbol Symbol => Document?.GetElement(TypeId) as FamilySymbol;
         public Element Host { get; set; }
@@ -255,8 +240,6 @@ namespace Autodesk.Revit.DB
 
     public class InsulationLiningBase : Element
     {
-        public InsulationLiningBase() { }
-        public InsulationLiningBase(BuiltInCategory category) : base(category) { }
         public ElementId HostElementId { get; set; } = ElementId.InvalidElementId;
     }
 
@@ -309,7 +292,6 @@ namespace Autodesk.Revit.DB
         public string Title { get; set; }
         public string PathName { get; set; } = "";
         public bool IsModifiable => OpenTransaction != null;
-        public Application Application { get; set; } = new Application();
         public List<Workset> Worksets { get; } = new List<Workset>();
         public View ActiveView { get; set; }
         public ProjectLocation ActiveProjectLocation { get; set; } = new ProjectLocation();
@@ -332,19 +314,6 @@ namespace Autodesk.Revit.DB
         }
 
         public Element GetElement(ElementId id) => id != null && _elements.TryGetValue(id.IntegerValue, out var e) ? e : null;
-        public Element GetElement(Reference reference) => GetElement(reference?.ElementId);
-
-        public ICollection<ElementId> Delete(ElementId id)
-        {
-            CheckModifiable();
-            var element = GetElement(id);
-            if (element == null) return new List<ElementId>();
-            _elements.Remove(id.IntegerValue);
-            Change(() => _elements[id.IntegerValue] = element);
-            return new List<ElementId> { id };
-        }
-
-        public ICollection<ElementId> Delete(ICollection<ElementId> ids) => ids.SelectMany(Delete).ToList();
 
         public Room GetRoomAtPoint(XYZ point) => this.OfType<Room>().FirstOrDefault(r => r.get_BoundingBox(null) is { } b
             && point.X >= b.Min.X && point.X <= b.Max.X && point.Y >= b.Min.Y && point.Y <= b.Max.Y && point.Z >= b.Min.Z && point.Z <= b.Max.Z);

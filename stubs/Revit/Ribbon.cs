@@ -45,10 +45,8 @@ namespace Autodesk.Revit.UI
         internal RibbonPanel(string name) { Name = name; }
         public string Name { get; }
         public IList<RibbonItem> GetItems() => _items.ToList();
-        public void AddSeparator() { }
         public RibbonItem AddItem(RibbonItemData data) => Keep(data.Create());
 
-        public IList<RibbonItem> AddStackedItems(RibbonItemData first, RibbonItemData second) => new[] { first, second }.Select(AddItem).ToList();
         public IList<RibbonItem> AddStackedItems(RibbonItemData first, RibbonItemData second, RibbonItemData third) =>
             new[] { first, second, third }.Select(AddItem).ToList();
 
@@ -60,7 +58,7 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public enum ContextualHelpType { None, Url, ChmFile, ContextId }
+    public enum ContextualHelpType { Url }
 
     public class ContextualHelp
     {
@@ -130,23 +128,19 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         public ContextualHelp ContextualHelp { get; private set; }
         public void SetContextualHelp(ContextualHelp help) => ContextualHelp = help;
     }
 
     public class ButtonBase : RibbonItem
     {
-        private object _image, _largeImage;
+        private object _largeImage;
 
         internal ButtonBase(RibbonItemData data) : base(data)
         {
-            _image = data.Picture;
             _largeImage = data.LargePicture;
         }
 
-        public ImageSource Image { get => (ImageSource)_image; set => _image = value; }
         public ImageSource LargeImage { get => (ImageSource)_largeImage; set => _largeImage = value; }
     }
 

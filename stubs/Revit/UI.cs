@@ -8,10 +8,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementSet : List<Element>
-    {
-        public void Insert(Element element) => Add(element);
-    }
+    public class ElementSet : List<Element> { }
 }
 
 namespace Autodesk.Revit.Attributes
@@ -141,7 +138,7 @@ namespace Autodesk.Revit.UI
         string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending }
 
     public class ExternalEvent : IDisposable
     {
@@ -211,15 +208,14 @@ namespace Autodesk.Revit.UI
             }
         }
 
-        public void ShowElements(ICollection<ElementId> ids) => Shown.AddRange(ids);
         public void ShowElements(ElementId id) => Shown.Add(id);
         public void ShowElements(Element element) => Shown.Add(element.Id);
         public void RefreshActiveView() { }
     }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
-    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
+    public enum TaskDialogResult { Cancel = 2, Close = 8, CommandLink1 = 1001 }
+    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002 }
+    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconInformation, TaskDialogIconShield }
 
     public class TaskDialog
     {
