@@ -93,12 +93,12 @@ namespace Autodesk.Revit.DB
         WINDOW_WIDTH = -1000029
     }
 
-    public enum StorageType { Integer, Double, String, ElementId }
+    public enum StorageType { Integer = 1, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
     public enum ViewFamily { Invalid, ThreeDimensional }
-    public enum ViewDetailLevel { Undefined, Fine }
-    public enum DisplayStyle { Undefined, Shading }
+    public enum ViewDetailLevel { Undefined, Fine = 3 }
+    public enum DisplayStyle { Undefined, Shading = 3 }
     public enum TemporaryViewMode { TemporaryHideIsolate }
     public enum WorksetKind { UserWorkset }
-    public enum ParameterType { Invalid, BarDiameter }
+    public enum ParameterType { Invalid, BarDiameter = 8 }
 }

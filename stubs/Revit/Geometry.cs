@@ -124,14 +124,13 @@ namespace Autodesk.Revit.DB
         public override XYZ GetEndPoint(int index) => index == 0 ? _start : _end;
     }
 
+    /// <summary>Only named by PlaneExtensionMethods (no button); nothing in Concept creates a plane.</summary>
     public class Plane
     {
-        private Plane(XYZ normal, XYZ origin) { Normal = normal; Origin = origin; }
         public XYZ Normal { get; }
         public XYZ Origin { get; }
-        public XYZ XVec => Math.Abs(Normal.Z) < 0.9 ? XYZ.BasisZ.CrossProduct(Normal).Normalize() : Normal.CrossProduct(XYZ.BasisX).Normalize().CrossProduct(Normal);
-        public XYZ YVec => Normal.CrossProduct(XVec);
-        public static Plane CreateByNormalAndOrigin(XYZ normal, XYZ origin) => new Plane(normal.Normalize(), origin);
+        public XYZ XVec { get; }
+        public XYZ YVec { get; }
     }
 
     public abstract class Face : GeometryObject

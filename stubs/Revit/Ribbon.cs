@@ -58,7 +58,7 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public enum ContextualHelpType { Url }
+    public enum ContextualHelpType { Url = 1 }
 
     public class ContextualHelp
     {
@@ -101,12 +101,6 @@ namespace Autodesk.Revit.UI
     {
         public PulldownButtonData(string name, string text) : base(name) { Text = text; }
         internal override RibbonItem Create() => new PulldownButton(this);
-    }
-
-    public class ComboBoxData : RibbonItemData
-    {
-        public ComboBoxData(string name) : base(name) { }
-        internal override RibbonItem Create() => new ComboBox(this);
     }
 
     public class ComboBoxMemberData : RibbonItemData
@@ -174,11 +168,11 @@ namespace Autodesk.Revit.UI
         }
     }
 
+    /// <summary>Only named by ConceptApp.AddSectionItem, which nothing calls; nothing builds a combo box.</summary>
     public class ComboBox : RibbonItem
     {
         private readonly List<RibbonItem> _members = new List<RibbonItem>();
-        internal ComboBox(ComboBoxData data) : base(data) { }
+        private ComboBox(RibbonItemData data) : base(data) { }
         public RibbonItem AddItem(ComboBoxMemberData data) { var item = data.Create(); _members.Add(item); return item; }
-        public IList<RibbonItem> GetItems() => _members.ToList();
     }
 }

@@ -215,7 +215,7 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogResult { Cancel = 2, Close = 8, CommandLink1 = 1001 }
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconInformation, TaskDialogIconShield }
+    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconInformation = 3, TaskDialogIconShield }
 
     public class TaskDialog
     {
