@@ -48,13 +48,19 @@ namespace Concept
             return Result.Succeeded;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Converts a GDI+ bitmap from resources into a WPF ImageSource, which is the type the
         /// Revit ribbon accepts for icons. Int32Rect.Empty takes the whole bitmap with no cropping.
+        /// The GDI bitmap handle is deleted once the copy is made.
         /// </summary>
         public static ImageSource GetIconSource(System.Drawing.Bitmap bmp)
         {
-            var source = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            var hBitmap = bmp.GetHbitmap();
+            var source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
             return source;
         }
 

@@ -79,13 +79,13 @@ namespace Concept
             // Выбор плит, солиды созданные для поиска семейств плит
             try
             {
-                // On cancel, plates keeps its value from the previous run, or stays null on the
-                // first run, and the code goes on to build solids from that value.
+                // On cancel the message is shown and no assembly is created.
                 plates = selection.PickElementsByRectangle(plateSelector, "Выделите плиты стен и перекрытий, ESC() для отмены действия").ToList();
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
             {
                 System.Windows.MessageBox.Show("Произошла ошибка выбора плиты");
+                return;
             }
 
             List<Solid> solids = new List<Solid>();

@@ -99,7 +99,7 @@ namespace Concept
                             slope.LookupParameter("ADSK_Размер_Длина").Set(mulWidth);
                             slope.get_Parameter(LenghtParamGuid).Set(mulSlopeHeight);
                             // Wall reveals get a drip profile value of zero.
-                            slope.LookupParameter("ПрофильКапельник").Set(0);
+                            slope.LookupParameter("ПрофильКапельник").Set(0.0);
                         }
                         else
                         {

@@ -5,6 +5,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Concept
 {
@@ -12,14 +13,14 @@ namespace Concept
     class RoomComparerByNum : IComparer<Element>
     {
         /// <summary>
-        /// Compares room numbers as numbers after turning dots into commas; a number that does not
-        /// parse throws.
+        /// Compares room numbers as numbers after turning dots into commas, read with the comma as
+        /// the decimal separator whatever the current culture; a number that does not parse throws.
         /// </summary>
         public int Compare(Element x, Element y)
         {
-            if (System.Convert.ToDouble((x as Room).Number.Replace(".", ",")) > System.Convert.ToDouble((y as Room).Number.Replace(".", ",")))
+            if (System.Convert.ToDouble((x as Room).Number.Replace(".", ","), CultureInfo.GetCultureInfo("ru-RU")) > System.Convert.ToDouble((y as Room).Number.Replace(".", ","), CultureInfo.GetCultureInfo("ru-RU")))
                 return 1;
-            if (System.Convert.ToDouble((x as Room).Number.Replace(".", ",")) < System.Convert.ToDouble((y as Room).Number.Replace(".", ",")))
+            if (System.Convert.ToDouble((x as Room).Number.Replace(".", ","), CultureInfo.GetCultureInfo("ru-RU")) < System.Convert.ToDouble((y as Room).Number.Replace(".", ","), CultureInfo.GetCultureInfo("ru-RU")))
                 return -1;
             else
                 return 0;

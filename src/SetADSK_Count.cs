@@ -118,8 +118,7 @@ namespace Concept
                 try
                 {
                     // This call alone never throws when the parameter is missing, since it returns
-                    // null; that case is caught only by the empty catch below, so the type is not
-                    // reported.
+                    // null; that case is caught by the catch below, which reports the type.
                     ductFitting.LookupParameter(param);
                 }
                 catch (NullReferenceException)
@@ -131,10 +130,11 @@ namespace Concept
                 try
                 {
                     // A fitting always counts as one piece.
-                    ductFitting.LookupParameter(param).Set(1);
+                    ductFitting.LookupParameter(param).Set(1.0);
                 }
                 catch (NullReferenceException)
                 {
+                    idsWithoutParams.Add(ductFitting.GetTypeId().IntegerValue);
                 }
             }
 

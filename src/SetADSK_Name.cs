@@ -101,9 +101,9 @@ namespace Concept
 
             foreach (Element ductFitting in ductFittingsRect)
             {
-                // This throws if a fitting has no bend angle parameter, since no try block covers
-                // this line; the value is overwritten by ELVORIA_Угол on the next line.
-                angleStr = ductFitting.get_Parameter(builtInParamAngle).AsString();
+                // A fitting with no bend angle parameter (a tee, a transition) gives null here; the
+                // value is overwritten by ELVORIA_Угол on the next line.
+                angleStr = ductFitting.get_Parameter(builtInParamAngle)?.AsString();
                 try
                 {
                     angleStr = ductFitting.LookupParameter(paramAngle).AsValueString();
@@ -149,9 +149,9 @@ namespace Concept
                 }
 
                 string resultStr;
-                // [razm] is filled from the bend angle parameter, and [ELVORIA_Угол] from the ELVORIA
-                // angle, or from the not-found text.
-                ductFittingDesStr = ductFittingDesStr.Replace("[razm]", ductFitting.get_Parameter(builtInParamAngle).AsString());
+                // [razm] is filled from the bend angle parameter (removed when there is none), and
+                // [ELVORIA_Угол] from the ELVORIA angle, or from the not-found text.
+                ductFittingDesStr = ductFittingDesStr.Replace("[razm]", ductFitting.get_Parameter(builtInParamAngle)?.AsString());
                 resultStr = ductFittingDesStr.Replace("[ELVORIA_Угол]", angleStr);
                 resultStr = resultStr.Replace("[ADSK_t]", thickRoundedStr);
 

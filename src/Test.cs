@@ -20,8 +20,9 @@ namespace Concept
             var elems = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Walls).WhereElementIsNotElementType();
             var elem = elems.FirstOrDefault();
 
-            // Falls back to "Дефолт" when the parameter is missing or has no string value.
-            var paramValue = elem.LookupParameter("ADSK_Обозначение")?.AsString() ?? "Дефолт";
+            // Falls back to "Дефолт" when there is no wall, the parameter is missing or has no
+            // string value.
+            var paramValue = elem?.LookupParameter("ADSK_Обозначение")?.AsString() ?? "Дефолт";
             
             MessageBox.Show(paramValue);
 

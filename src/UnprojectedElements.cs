@@ -43,6 +43,7 @@ namespace Concept
             Options op = new Options {ComputeReferences = true, DetailLevel = ViewDetailLevel.Fine};
             foreach (Element vol in volumeView)
             {
+                allPoints.Clear();
                 // Cast throws if the geometry holds anything that is not a Curve.
                 curves = vol.get_Geometry(op).Cast<Curve>().ToList();
                 foreach (Curve cur in curves)
@@ -61,10 +62,11 @@ namespace Concept
                 double maxX = allPoints.Select(it => it.X).Max();
                 double maxY = allPoints.Select(it => it.Y).Max();
                 double maxZ = allPoints.Select(it => it.Z).Max();
-                // Picks an endpoint that holds all three minima at once. For an axis-aligned box
-                // this is a corner. If no endpoint matches, FirstOrDefault yields null.
-                XYZ min = allPoints.Where(it => it.X == minX && it.Y == minY && it.Z == minZ).FirstOrDefault();
-                XYZ max = allPoints.Where(it => it.X == maxX && it.Y == maxY && it.Z == maxZ).FirstOrDefault();
+                // The outline's corners are built from the minima and the maxima. For an
+                // axis-aligned box they are two of its corners; a rotated box gets the outline
+                // around it.
+                XYZ min = new XYZ(minX, minY, minZ);
+                XYZ max = new XYZ(maxX, maxY, maxZ);
                 MessageBox.Show($"Минимальная точка: X:{min.X} Y:{min.Y} Z:{min.Z}"+"\n"+ $"Максимальная точка: X:{max.X} Y:{max.Y} Z:{max.Z}");
                 Outline sf = new Outline(min, max);
                 List<Element> filteredMass =  new FilteredElementCollector(doc)

@@ -19,29 +19,28 @@ internal class WindowsInExcel : IExternalCommand
         UIDocument uidoc = commandData.Application.ActiveUIDocument;
         Document doc = uidoc.Document;
         View view = doc.ActiveView;
-        Excel excel;
+        Excel excel = null;
         // WhereElementIsNotElementType keeps placed window instances and drops their family types.
         var windows = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Windows).WhereElementIsNotElementType().ToList();
         string path = "D:\\\\!Пользователь\\\\Скрипты\\\\Text\\TestFile.xlsx";
         try
         {
             excel = new Excel(path, 1);
-            var ArrayData = new string[100, 100];
+            var ArrayData = new string[windows.Count + 1, 2];
 
-            // Row 0 holds the header, so window rows start at index 1.
+            // Row 0 holds the header, so window i - 1 goes to row i.
             ArrayData[0, 0] = "Имя типа";
             ArrayData[0, 1] = "ID элемента";
 
             int i = 1;
-            while (i < (windows.Count() - 1))
+            while (i <= windows.Count())
             {
-                ArrayData[i, 0] = windows[i].Name.ToString();
-                ArrayData[i, 1] = windows[i].Id.IntegerValue.ToString();
+                ArrayData[i, 0] = windows[i - 1].Name.ToString();
+                ArrayData[i, 1] = windows[i - 1].Id.IntegerValue.ToString();
                 i++;
             }
-            excel.WriteRange(1, 1, windows.Count, 2, ArrayData);
+            excel.WriteRange(1, 1, windows.Count + 1, 2, ArrayData);
             excel.Save();
-            excel.Close();
         }
         catch (Exception ex)
         {
@@ -49,6 +48,7 @@ internal class WindowsInExcel : IExternalCommand
         }
         finally
         {
+            excel?.Close();
         }
         // Reached even after an error, so Revit sees success; any failure is reported only through
         // the message box.

@@ -117,19 +117,22 @@ namespace Concept.ExportNWC
                     }
                 }
                 // When the file has no 3D views, view stays null and view.Name throws. The file
-                // then counts as Bad and keeps the default view text.
+                // then counts as Bad and keeps the default view text; it is closed either way.
                 try
                 {
                     viewName = view.Name;
                     // The output takes the document title as its name and goes to FolderToExport.
                     Doc.Export(FolderToExport, Doc.Title, NwExOpt);
-                    Doc.Close(false);
                     Good = Good + 1;
                     result = "Выгружен";
                 }
                 catch (Exception)
                 {
                     Bad = Bad + 1;
+                }
+                finally
+                {
+                    Doc.Close(false);
                 }
                 stopWatch.Stop();
 

@@ -18,8 +18,9 @@ namespace Concept.Prefab
         }
         public bool AllowElement(Element elem)
         {
-            // Matches by family name, so every type of a listed family passes.
-            bool allow = familyNames.Contains((elem as FamilyInstance).Symbol.FamilyName);
+            // Matches by family name, so every type of a listed family passes; an element that is
+            // not a family instance never does.
+            bool allow = familyNames.Contains((elem as FamilyInstance)?.Symbol.FamilyName);
             return allow;
         }
 

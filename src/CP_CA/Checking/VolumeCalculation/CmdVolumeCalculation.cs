@@ -35,11 +35,12 @@ namespace Concept.CP_CA.Checking.VolumeCalculation
                     return Result.Succeeded;
                 }
 
-                // If this probe throws, the missing-parameter message is shown, but the command
-                // still continues.
+                // The probe reads the first run, else the first landing. If the parameter is
+                // missing, it throws, the missing-parameter message is shown, but the command still
+                // continues.
                 try
                 {
-                    var param_vol = com.First().LookupParameter("ELVORIA_Объем");
+                    var param_vol = (com.FirstOrDefault() ?? com2.First()).LookupParameter("ELVORIA_Объем").Definition;
                 }
                 catch
                 {
