@@ -150,11 +150,13 @@ namespace Concept
                 int DesiredCoordX = Features.ConvertFeetToMillimetres(basePointX);
                 int DesiredCoordY = Features.ConvertFeetToMillimetres(basePointY);
 
-                // A grid counts only if its line origin shares the base point's X (column) or Y
-                // (row). A grid matching both goes to the column list only, because of the
-                // else-if.
-                foreach (Grid el in grids)
+                // Only grids "1" and "А" are looked at; a grid counts only if its line origin
+                // shares the base point's X (column) or Y (row). A grid matching both goes to the
+                // column list only, because of the else-if. An arc grid has no line origin and
+                // does not count.
+                foreach (Grid el in grids.Where(it => it == gridOne || it == firstLevel))
                 {
+                    if (!(el.Curve is Line)) continue;
                     //координаты осей
                     double gridCoordX = Math.Round((el.Curve as Line).Origin.X, 8);
                     double gridCoordY = Math.Round((el.Curve as Line).Origin.Y, 8);
@@ -207,8 +209,8 @@ namespace Concept
 
                 else
                 {
-                    // The reported names are whichever matching grids came first, row first and
-                    // then column. They need not be "1" and "А".
+                    // The reported names are the matching grids "1" and "А", row first and then
+                    // column.
                     Log.Add("Базовая точка проекта расположена на пересечении осей " + gridRow.First().Name + " - " + gridColumn.First().Name);
                     if (SilenceMode)
                     {

@@ -165,9 +165,9 @@ public static class Features
     /// <returns>Измерение в метры2</returns>
     public static double ConvertFeetToMetersArea(double feet)
     {
-        // 0.0929022668153103 m² per ft², rounded to 8 decimals. For example, 100 ft² becomes
-        // 9.29022668 m².
-        var result = Round(0.0929022668153103 * feet, 8);
+        // 0.09290304 m² per ft² (0.3048 m squared), rounded to 8 decimals. For example, 100 ft²
+        // becomes 9.290304 m².
+        var result = Round(0.09290304 * feet, 8);
         return result;
     }
 
@@ -398,10 +398,10 @@ public static class Features
         {
             // A non-insulation item, a missing host parameter or a missing item parameter all end
             // as a NullReferenceException and are handled the same way.
-            var hostElemId = (item as InsulationLiningBase).HostElementId;
-            var hostElem = doc.GetElement(hostElemId);
             try
             {
+                var hostElemId = (item as InsulationLiningBase).HostElementId;
+                var hostElem = doc.GetElement(hostElemId);
                 var hostParameter = hostElem.LookupParameter(paramName).AsString();
                 item.LookupParameter(paramName).Set(hostParameter);
             }
@@ -422,12 +422,12 @@ public static class Features
         var result = insulations;
         foreach (var item in result)
         {
-            var hostElemId = (item as InsulationLiningBase).HostElementId;
-            var hostElem = doc.GetElement(hostElemId);
             try
             {
-                // Failures are swallowed here, so the caller gets no report of which items were
-                // skipped.
+                // Failures, a non-insulation item among them, are swallowed here, so the caller
+                // gets no report of which items were skipped.
+                var hostElemId = (item as InsulationLiningBase).HostElementId;
+                var hostElem = doc.GetElement(hostElemId);
                 var hostParameter = hostElem.get_Parameter(paramSysName).AsString();
                 item.get_Parameter(paramSysName).Set(hostParameter);
             }

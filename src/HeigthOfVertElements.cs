@@ -38,8 +38,15 @@ namespace Concept
                 #region Vertical elements
                 List<Element> plates = this.GetPlates(links, doc, areaLimit);
                 verticalElements = GetVertical(doc);
+                // A slab from a link lies in the link's coordinates, so it is moved by the
+                // placement of each instance of that link; a host slab is taken as it is.
+                List<RevitLinkInstance> linkInstances = new FilteredElementCollector(doc)
+                    .OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>().ToList();
                 List<Solid> plateSolids = plates
-                    .Select(p => p.get_Geometry(viewSpecificOptions).First(it => it is Solid) as Solid)
+                    .SelectMany(p => p.Document.Equals(doc)
+                        ? new List<Solid> { p.get_Geometry(viewSpecificOptions).First(it => it is Solid) as Solid }
+                        : linkInstances.Where(l => p.Document.Equals(l.GetLinkDocument()))
+                            .Select(l => SolidUtils.CreateTransformed(p.get_Geometry(viewSpecificOptions).First(it => it is Solid) as Solid, l.GetTotalTransform())))
                     .ToList();
                 List<ElementId> wrongElementsId = CheckHeight(verticalElements, viewSpecificOptions, wrongVerticalElements, plateSolids);
 
@@ -147,7 +154,7 @@ namespace Concept
                             // From here on wrongElementsId also carries the slabs and unprocessed
                             // elements so they are isolated too. This happens after colouring so
                             // the slabs keep their own colour.
-                            foreach (Element pl in plates)
+                            foreach (Element pl in plates.Where(it => it.Document.Equals(doc)))
                             {
                                 wrongElementsId.Add(pl.Id);
                             }
@@ -190,7 +197,7 @@ namespace Concept
                             List<ElementId> errorIds = new List<ElementId>();
                             errorIds = errors.Select(it => it.Id).ToList();
                             ChangeElementsColorOnView(doc, errorIds, new Autodesk.Revit.DB.Color(255, 102, 0));
-                            foreach (Element pl in plates)
+                            foreach (Element pl in plates.Where(it => it.Document.Equals(doc)))
                             {
                                 wrongElementsId.Add(pl.Id);
                             }
@@ -257,7 +264,7 @@ namespace Concept
                         FaceArray faceArray = plateSolid.Faces;
 
                         List<PlanarFace> fa = new List<PlanarFace>();
-                        foreach (PlanarFace pf in faceArray)
+                        foreach (PlanarFace pf in faceArray.OfType<PlanarFace>())
                         {
                             fa.Add(pf);
                         }
@@ -271,8 +278,8 @@ namespace Concept
                     }
                     catch (Exception ex)
                     {
-                        // Skipping here also covers non-planar slab faces, because the foreach
-                        // cast to PlanarFace throws on them.
+                        // A slab without a planar underside is skipped here; non-planar faces,
+                        // such as a curved edge, are passed over above.
                         continue;
                     }
 
@@ -286,9 +293,9 @@ namespace Concept
                         // as falling short; a slab above that reach, or below the top, is ignored
                         // for this element.
                         bool heightResult = height < 1000 && height >= 0;
-                        // Both Z values are exact doubles converted to millimetres, so a gap of
-                        // even a fraction of a millimetre fails the match.
-                        bool originResult = pointZ == originZ;
+                        // The gap itself is rounded to whole millimetres, so a top and an underside
+                        // that differ by less than half a millimetre match.
+                        bool originResult = ConvertFeetToMillimetres(origin.Z - point.Z) == 0;
                         if (heightResult && originResult)
                         {
                             // The first slab the probe crosses decides the outcome; later slabs in
@@ -363,7 +370,8 @@ namespace Concept
             }
             catch(NullReferenceException ex)
             {
-                throw;
+                // No solid gives no faces, so CheckHeight files the element as unprocessed.
+                return faces;
             }
         }
         List<Element> GetVertical(Document doc)
@@ -400,7 +408,7 @@ namespace Concept
                 .WherePasses(orFilter)
                 .WhereElementIsNotElementType()
                 .Where(it => it.Name.ToLower().Contains("монолит"))
-                .Where(it => it.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() >= areaLimit)
+                .Where(it => it.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble() >= areaLimit)
                 .ToList();
 
             // Linked documents are searched only when the host model contains no qualifying slab.
@@ -413,7 +421,7 @@ namespace Concept
                    .WherePasses(orFilter)
                    .WhereElementIsNotElementType()
                    .Where(it => it.Name.ToLower().Contains("монолит"))
-                   .Where(it => it.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() >= areaLimit)
+                   .Where(it => it.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble() >= areaLimit)
                    .ToList();
                     floors.ForEach(it => plates.Add(it));
                 }

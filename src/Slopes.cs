@@ -80,9 +80,9 @@ namespace Concept
                     List<Element> openings = new List<Element>();
                     List<Element> dripping = new List<Element>();
 
-                    // The box is taken in the active view. A window with no box there gives null,
-                    // which throws on Min and ends the whole check with Failed.
-                    BoundingBoxXYZ boundingBoxXYZ = window.get_BoundingBox(activeView);
+                    // The box is the window's model extent, so windows not shown in the active
+                    // view (another level, a sheet or a schedule) are checked too.
+                    BoundingBoxXYZ boundingBoxXYZ = window.get_BoundingBox(null);
                     XYZ edge0 = boundingBoxXYZ.Min;
                     XYZ edge1 = boundingBoxXYZ.Max;
 

@@ -55,7 +55,7 @@ namespace Concept
             td = Features.CreateTaskDialog("Выключение вычислений", $"Все вычисления успешно выключены: {pipingSystems.Count + ductSystems.Count}",
                 "", TaskDialogIcon.TaskDialogIconNone);
             td.Show();
-            return Result.Cancelled;
+            return Result.Succeeded;
         }
         public static void Run(UIApplication uiapp)
         {

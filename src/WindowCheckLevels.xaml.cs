@@ -197,7 +197,7 @@ namespace Concept
                 double area = el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() / 10.764;
                 // The offset is compared as an int in millimetres, so it must convert to exactly
                 // one step value.
-                int floorElevation = Features.ConvertFeetToMillimetres(el.get_Parameter(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM).AsDouble());
+                int floorElevation = Features.ConvertFeetToMillimetres(el.get_Parameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM).AsDouble());
                 if(steps.Contains(floorElevation) & area >= 115)
                 {
                     floorsNeeded.Add(el);
@@ -205,8 +205,9 @@ namespace Concept
             }
             foreach(var el in floorsRVT)
             {
-                double area = el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() / 10.764;
-                int floorElevation = Features.ConvertFeetToMillimetres(el.get_Parameter(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM).AsDouble());
+                // A generic model without these parameters reads as 0 and does not qualify.
+                double area = (el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble() ?? 0) / 10.764;
+                int floorElevation = Features.ConvertFeetToMillimetres(el.get_Parameter(BuiltInParameter.ROOF_LEVEL_OFFSET_PARAM)?.AsDouble() ?? 0);
                 if(steps.Contains(floorElevation) & area >= 115)
                 {
                     floorsNeeded.Add(el);

@@ -209,6 +209,18 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    public static class SolidUtils
+    {
+        /// <summary>The box through the moved corners of the solid's box.</summary>
+        public static Solid CreateTransformed(Solid solid, Transform transform)
+        {
+            var corners = (from x in new[] { solid.Min.X, solid.Max.X } from y in new[] { solid.Min.Y, solid.Max.Y }
+                           from z in new[] { solid.Min.Z, solid.Max.Z } select transform.OfPoint(new XYZ(x, y, z))).ToList();
+            return Solid.FromBox(new XYZ(corners.Min(c => c.X), corners.Min(c => c.Y), corners.Min(c => c.Z)),
+                new XYZ(corners.Max(c => c.X), corners.Max(c => c.Y), corners.Max(c => c.Z)));
+        }
+    }
+
     public class SolidCurveIntersection
     {
         private readonly Curve _segment;

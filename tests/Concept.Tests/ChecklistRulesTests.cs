@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Xunit;
 
@@ -89,6 +90,42 @@ namespace Concept.Tests
 
             Assert.Equal(new Element[] { narrowDoor }, wrongDoors);
             Assert.Equal(new Element[] { lowWindow, unsizedWindow }, wrongWindows);
+        }
+
+        [Fact]
+        public void P11_FoundationWithoutArea_IsNoSlab_ElementWithoutSolid_HasNoFaces()
+        {
+            var check = new HeigthOfVertElements();
+            object Call(string method, params object[] args) => typeof(HeigthOfVertElements)
+                .GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(check, args);
+            var slab = _s.Doc.Add(new Floor { Name = "Монолитная плита" });
+            slab.AddParameter(BuiltInParameter.HOST_AREA_COMPUTED, 20.0);
+            _s.Doc.Add(new FamilyInstance(BuiltInCategory.OST_StructuralFoundation) { Name = "Монолитный фундамент" });
+
+            Assert.Equal(new Element[] { slab }, (List<Element>)Call("GetPlates", new List<Document>(), _s.Doc, 10.764));
+            Assert.Empty((List<PlanarFace>)Call("GetFaces", _s.Doc.Add(new Wall()), new Options()));
+        }
+
+        [Fact]
+        public void Insulation_TakesHostValue_ItemThatIsNoLining_IsReportedByType()
+        {
+            const string name = "ADSK_Группирование";
+            var duct = _s.Doc.Add(new Element(BuiltInCategory.OST_DuctCurves) { TypeId = new ElementId(77) });
+            duct.AddParameter(name, "В1");
+            var lining = _s.Doc.Add(new InsulationLiningBase { HostElementId = duct.Id });
+            var value = lining.AddParameter(name, "");
+
+            HashSet<int> notSet;
+            using (var transaction = new Transaction(_s.Doc))
+            {
+                transaction.Start("Изоляция");
+                notSet = Features.SetStrParamInsulationAsHost(_s.Doc, new List<Element> { duct, lining }, name);
+                Features.SetStrParamInsulationAsHost(_s.Doc, new List<Element> { duct }, BuiltInParameter.ALL_MODEL_TYPE_NAME);
+                transaction.Commit();
+            }
+
+            Assert.Equal(new[] { 77 }, notSet);
+            Assert.Equal("В1", value.AsString());
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Concept.Tests
             var ductParam = duct.AddParameter(BuiltInParameter.RBS_DUCT_SYSTEM_CALCULATION_PARAM, 1);
             _s.Doc.Add(new Element(BuiltInCategory.OST_DuctSystem));
 
-            _s.Run(new TurnOffSystem());
+            Assert.Equal(Result.Succeeded, _s.Run(new TurnOffSystem()));
 
             Assert.Equal(0, pipeParam.AsInteger());
             Assert.Equal(0, ductParam.AsInteger());
