@@ -51,13 +51,14 @@ namespace Concept
                 {
                     // Revit reports volume in cubic feet; dividing by 35.315 gives cubic metres.
                     // Only elements above 0.0019 m³ are kept, e.g. 0.07 ft³ / 35.315 ≈ 0.00198 m³
-                    // passes. This also drops zero-volume and sliver elements.
+                    // passes. This also drops zero-volume and sliver elements, and elements with
+                    // no type or no volume parameter.
                     List<Element> HiFinding = new FilteredElementCollector(doc)
                     .OfCategory(buil)
                     .WhereElementIsNotElementType()
-                    .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME).AsString()))
+                    .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString()))
                     .Where(
-                        e => e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble() / 35.315 > 0.0019
+                        e => (e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED)?.AsDouble() ?? 0) / 35.315 > 0.0019
                     )
                     .ToList();
                     listKR.AddRange(HiFinding);
@@ -68,9 +69,9 @@ namespace Concept
                 List<Element> groundFloors = new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .OfCategory(BuiltInCategory.OST_Walls)
-                .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME).AsString()))
+                .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString()))
                 .Where(
-                       e => e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble() / 35.315 > 0.0019
+                       e => (e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED)?.AsDouble() ?? 0) / 35.315 > 0.0019
                                             ).ToList();
 
                 listHi.AddRange(groundFloors);
@@ -461,6 +462,8 @@ namespace Concept
             boundingBoxNew.Max = max;
             BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(boundingBoxNew.Min, boundingBoxNew.Max));
             foreach (Element e in wallsBB) { allId.Add(e.Id); }
+            // Revit's collector throws on an empty id list; with no candidates nothing can touch.
+            if (allId.Count == 0) return (ListWalls, listIdGrError);
             // Only candidate insulation walls whose boxes meet the widened box are tested
             // geometrically.
             var byBoxWall = new FilteredElementCollector(doc, allId).WherePasses(filter).ToList();
@@ -578,6 +581,7 @@ namespace Concept
             boundingBoxNew.Max = max;
             BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(boundingBoxNew.Min, boundingBoxNew.Max));
             foreach (Element e in wallsBB) { allId.Add(e.Id); }
+            if (allId.Count == 0) return (ListWalls, listIdGrError);
             var byBoxWall = new FilteredElementCollector(doc, allId).WherePasses(filter).ToList();
             Autodesk.Revit.DB.Options opt = new Autodesk.Revit.DB.Options();
             opt.ComputeReferences = true;

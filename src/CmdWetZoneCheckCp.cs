@@ -82,8 +82,9 @@ namespace Concept
             var barrierNames = new HashSet<string>();
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             // Unplaced or unenclosed rooms have zero area, so they are dropped. Only rooms whose
-            // room-type parameter marks them as part of a flat are checked.
-            var rooms = collector.OfCategory(BuiltInCategory.OST_Rooms).ToElements().Where(r => ((Room)r).Area != 0).Where(r => r.LookupParameter(FlatParams.ELVORIARoomTypePN).AsString() == FlatParams.LivingTypeFlat).ToList();
+            // room-type parameter marks them as part of a flat are checked; rooms without that
+            // parameter are not.
+            var rooms = collector.OfCategory(BuiltInCategory.OST_Rooms).ToElements().Where(r => ((Room)r).Area != 0).Where(r => r.LookupParameter(FlatParams.ELVORIARoomTypePN)?.AsString() == FlatParams.LivingTypeFlat).ToList();
             if (rooms == null || rooms.Count < 1)
             {
                 if (SilenceMode)

@@ -38,10 +38,11 @@ namespace Concept
             try
             {
                 // Stairs whose family name holds any of the three markers are counted as wrongly
-                // categorized monolithic stairs. A type id with no element makes the cast null and
-                // throws, which ends in the catch block.
+                // categorized monolithic stairs. Elements with no type (e.g. direct shapes) are
+                // skipped.
                 usualStairs = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_Stairs).WhereElementIsNotElementType()
+                               where doc.GetElement(it.GetTypeId()) is ElementType
                                where (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Монолит")
                                      || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Бетон")
                                      || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Марш")
@@ -51,6 +52,7 @@ namespace Concept
                 // wrongStairs, and an element can only land in it once per category.
                 options2ConstructStairs = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType()
+                                           where doc.GetElement(it.GetTypeId()) is ElementType
                                            where (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Монолит")
                                                  || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Бетон")
                                                  || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Марш")
@@ -60,6 +62,7 @@ namespace Concept
                 // stairs; these are counted but never isolated.
                 out1ConstructStairs = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_StructuralFraming).WhereElementIsNotElementType()
+                                       where doc.GetElement(it.GetTypeId()) is ElementType
                                        where (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Монолит")
                                              || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Бетон")
                                              || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Марш")
@@ -122,10 +125,12 @@ namespace Concept
                     {
                         // Temporary isolation changes the view, so it needs an open transaction in
                         // Manual mode.
-                        Transaction t = new Transaction(doc);
-                        t.Start("Показать элементы на виде");
-                        curView.IsolateElementsTemporary(wrongStairs);
-                        t.Commit();
+                        using (Transaction t = new Transaction(doc))
+                        {
+                            t.Start("Показать элементы на виде");
+                            curView.IsolateElementsTemporary(wrongStairs);
+                            t.Commit();
+                        }
                     }
                 }
                 else

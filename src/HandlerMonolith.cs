@@ -142,7 +142,7 @@ namespace Concept
         {
             Document doc = uiapp.ActiveUIDocument.Document;
             View activeView = doc.ActiveView;
-            // Workset names are matched case-sensitively against these fragments.
+            // Workset names are matched in lower case against these fragments.
             List<string> wordsList = new List<string>() { "монолит", "конструктив", "kr", "кж", "бетон" };
 
             TaskDialog td = new TaskDialog("Монолитные элементы");
@@ -161,6 +161,7 @@ namespace Concept
             else
             {
                 var worksets = window.worksetsListBox.Items.Cast<Workset>().ToList();
+                set = null;
 
                 // Break leaves only the inner loop, so the last workset in the list whose name
                 // matches wins, not the first.
@@ -168,7 +169,7 @@ namespace Concept
                 {
                     foreach (var word in wordsList)
                     {
-                        bool contains = w.Name.Contains(word);
+                        bool contains = w.Name.ToLower().Contains(word);
                         if (contains)
                         {
                             set = w;
@@ -203,6 +204,7 @@ namespace Concept
                 else
                 {
                     MessageBox.Show("Не выбран ни один рабочий набор");
+                    return;
                 }
 
             }
@@ -244,10 +246,12 @@ namespace Concept
                     {
                         // Temporary isolation changes the view, so it needs an open transaction,
                         // since the command runs in manual transaction mode.
-                        Transaction t = new Transaction(doc);
-                        t.Start("Show on 3d-view");
-                        activeView.IsolateElementsTemporary(idlist);
-                        t.Commit();
+                        using (Transaction t = new Transaction(doc))
+                        {
+                            t.Start("Show on 3d-view");
+                            activeView.IsolateElementsTemporary(idlist);
+                            t.Commit();
+                        }
                     }
                 }
                

@@ -22,13 +22,14 @@ namespace Concept
             try
             {
                 // A wall matches only when its "Зависимость сверху" value, as display text, equals
-                // "Неприсоединенная". Walls without that parameter are skipped before the lookup
-                // is repeated.
+                // "Неприсоединенная" and its unconnected height is under 2 m. Walls without
+                // "Зависимость сверху" are skipped before the lookup is repeated.
                 var walls = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_Walls)
                     .WhereElementIsNotElementType()
                     .Where(it => it.LookupParameter("Зависимость сверху") != null)
                     .Where(it => it.LookupParameter("Зависимость сверху").AsValueString() == "Неприсоединенная")
+                    .Where(it => it.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).AsDouble() < Features.ConvertMillimetresToFeet(2000))
                     .Select(it => it.Id)
                     .ToList();
                 var count = walls.Count.ToString();

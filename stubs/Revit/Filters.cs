@@ -20,6 +20,7 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector(Document doc, ICollection<ElementId> ids)
         {
+            if (ids.Count == 0) throw new Exceptions.ArgumentException("Пустой список элементов");
             _items = ids.Select(doc.GetElement).Where(e => e != null);
         }
 

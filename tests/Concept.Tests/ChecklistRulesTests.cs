@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Xunit;
+using static Concept.Tests.Session;
 
 namespace Concept.Tests
 {
@@ -89,6 +91,22 @@ namespace Concept.Tests
 
             Assert.Equal(new Element[] { narrowDoor }, wrongDoors);
             Assert.Equal(new Element[] { lowWindow, unsizedWindow }, wrongWindows);
+        }
+
+        [Fact]
+        public void P25_FacadeWithNoInsulationWalls_TouchesNothing()
+        {
+            var facade = _s.Doc.Add(new Wall { Location = new LocationCurve(Line.CreateBound(P(0, 0, 0), P(10, 0, 0))) });
+            facade.SetBox(P(0, -0.5, 0), P(10, 0.5, 9));
+
+            foreach (var probe in new[] { "GetWallsClashLineBase", "GetWallsClasModel" })
+            {
+                var (walls, notChecked) = ((List<Wall>, List<ElementId>))typeof(CmdFacadeCheck)
+                    .GetMethod(probe, BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { _s.Doc, facade, new List<Element>(), new List<ElementId>() });
+                Assert.Empty(walls);
+                Assert.Empty(notChecked);
+            }
         }
     }
 }

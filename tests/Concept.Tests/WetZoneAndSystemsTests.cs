@@ -17,7 +17,7 @@ namespace Concept.Tests
             var room = _s.Doc.Add(new Room { Area = 100, Location = new LocationPoint(P(5, 5, z)) });
             room.SetBox(P(0, 0, z), P(10, 10, z + 9));
             room.AddParameter(BuiltInParameter.ROOM_NAME, name);
-            room.AddParameter(FlatParams.ELVORIARoomTypePN, type);
+            if (type != null) room.AddParameter(FlatParams.ELVORIARoomTypePN, type);
             room.AddParameter(RoomCalcFunc.ELVORIAErrorsPN, "", guid: RoomCalcFunc.ELVORIAErrorsGuid);
             return room;
         }
@@ -66,6 +66,7 @@ namespace Concept.Tests
         public void NoFlatRooms_IsAnswered_InBothModes()
         {
             Room("Кухня", 10, "МОП");
+            Room("Санузел", 20, type: null);
             var silent = new CmdWetZoneCheckCp { SilenceMode = true };
 
             Assert.Equal(Result.Succeeded, _s.Run(silent));

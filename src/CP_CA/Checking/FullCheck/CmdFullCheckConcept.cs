@@ -122,16 +122,17 @@ namespace Concept.CP_CA.Checking.FullCheck
                 progressBarHelper.CreateProcess("Проверка чек-лист", cmdsAndLogs.Count());
 
                 // Each item runs as an external command with the caller's command data. Hand-check
-                // items are plain CmdBaseClass instances and are cast the same way.
+                // items are plain CmdBaseClass instances and are skipped; an error a check throws
+                // goes to its log.
                 foreach (CmdBaseClass cmd in cmdsAndLogs)
                 {
                     try
                     {
-                        ((IExternalCommand)cmd).Execute(commandData, ref message, elements);
+                        (cmd as IExternalCommand)?.Execute(commandData, ref message, elements);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        continue;
+                        cmd.Log.Add(ex.Message, Concept.LOG.LogStatus.Error);
                     }
                     try
                     {
@@ -170,7 +171,7 @@ namespace Concept.CP_CA.Checking.FullCheck
 
                 TaskDialog td2 = Features.CreateTaskDialog("Проверка концепции", "",
                     $"Все готово, время работы {stopWatch.ElapsedMilliseconds / 1000} с" + "\n" +
-                    $"Выполнено пунктов чеклиста {done} из 23");
+                    $"Выполнено пунктов чеклиста {done} из {cmdsAndLogs.Count}");
 
                 td2.Show();
 
