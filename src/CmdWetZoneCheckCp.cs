@@ -81,10 +81,24 @@ namespace Concept
             this.Description = "В модели исключено расположение мокрых помещений над жилыми";
             var barrierNames = new HashSet<string>();
             FilteredElementCollector collector = new FilteredElementCollector(doc);
+            // Without the room-type parameter no room can be sorted, so it is reported like the
+            // errors parameter below.
+            if (new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Rooms).Any(r => r.LookupParameter(FlatParams.ELVORIARoomTypePN) == null))
+            {
+                if (SilenceMode)
+                {
+                    Log.Add($"У категории помещений нет параметра \"{FlatParams.ELVORIARoomTypePN}\"");
+                }
+                else
+                {
+                    TaskDialog.Show("Ошибка", $"У категории помещений нет параметра \"{FlatParams.ELVORIARoomTypePN}\"");
+                }
+
+                return Result.Cancelled;
+            }
             // Unplaced or unenclosed rooms have zero area, so they are dropped. Only rooms whose
-            // room-type parameter marks them as part of a flat are checked; rooms without that
-            // parameter are not.
-            var rooms = collector.OfCategory(BuiltInCategory.OST_Rooms).ToElements().Where(r => ((Room)r).Area != 0).Where(r => r.LookupParameter(FlatParams.ELVORIARoomTypePN)?.AsString() == FlatParams.LivingTypeFlat).ToList();
+            // room-type parameter marks them as part of a flat are checked.
+            var rooms = collector.OfCategory(BuiltInCategory.OST_Rooms).ToElements().Where(r => ((Room)r).Area != 0).Where(r => r.LookupParameter(FlatParams.ELVORIARoomTypePN).AsString() == FlatParams.LivingTypeFlat).ToList();
             if (rooms == null || rooms.Count < 1)
             {
                 if (SilenceMode)

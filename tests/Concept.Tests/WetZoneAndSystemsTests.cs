@@ -66,7 +66,6 @@ namespace Concept.Tests
         public void NoFlatRooms_IsAnswered_InBothModes()
         {
             Room("Кухня", 10, "МОП");
-            Room("Санузел", 20, type: null);
             var silent = new CmdWetZoneCheckCp { SilenceMode = true };
 
             Assert.Equal(Result.Succeeded, _s.Run(silent));
@@ -74,6 +73,19 @@ namespace Concept.Tests
             Assert.Equal("В проекте нет помещений", silent.Log.Text);
             Assert.Equal(Result.Cancelled, _s.Run(new CmdWetZoneCheckCp()));
             Assert.Contains("В проекте нет помещений", TaskDialog.Shown.Last());
+        }
+
+        [Fact]
+        public void RoomsWithoutRoomType_AreReported_InBothModes()
+        {
+            Room("Санузел", 20, type: null);
+            var silent = new CmdWetZoneCheckCp { SilenceMode = true };
+
+            Assert.Equal(Result.Cancelled, _s.Run(silent));
+            Assert.False(silent.Correct);
+            Assert.Contains(FlatParams.ELVORIARoomTypePN, silent.Log.Text);
+            Assert.Equal(Result.Cancelled, _s.Run(new CmdWetZoneCheckCp()));
+            Assert.Contains(FlatParams.ELVORIARoomTypePN, TaskDialog.Shown.Last());
         }
 
         [Fact]
