@@ -46,6 +46,8 @@ namespace Concept
                 };
                 // Ties the form to the host main window so it stays above it.
                 new WindowInteropHelper(mainWin).Owner = Process.GetCurrentProcess().MainWindowHandle;
+                // The form's external event is released when the form closes.
+                mainWin.Closed += (s, e) => svc.Dispose();
                 // Show is modeless, so Execute returns Succeeded as soon as the form appears,
                 // before any value is written.
                 mainWin.Show();

@@ -1,9 +1,10 @@
 using Autodesk.Revit.UI;
+using System;
 using System.Windows.Controls;
 
 namespace Concept.SetParameterElementView
 {
-    public class ExternalEventSetParamService : ISetParamService
+    public class ExternalEventSetParamService : ISetParamService, IDisposable
     {
         private readonly SetParamHandler _handler;
         private readonly ExternalEvent _ee;
@@ -24,5 +25,10 @@ namespace Concept.SetParameterElementView
             _handler.Value = value;
             _ee.Raise();
         }
+
+        /// <summary>
+        /// Releases the external event; the command calls it when the form closes.
+        /// </summary>
+        public void Dispose() => _ee.Dispose();
     }
 }

@@ -72,15 +72,16 @@ namespace Concept.SetParameterElementView
 
                             case StorageType.Double:
                                 // Parsed with the current culture, so the decimal separator
-                                // follows user settings. Set(double) takes internal units.
+                                // follows user settings. The number is in the parameter's display
+                                // units and is converted to the internal units Set(double) takes.
                                 if (double.TryParse(value, out double d))
-                                    param.Set(d);
-                                else countErr++;
+                                    param.Set(UnitUtils.ConvertToInternalUnits(d, param.GetUnitTypeId()));
+                                else { countErr++; continue; }
                                 break;
                             // Integer and ElementId parameters are not written and count as
-                            // failures.
+                            // failures only.
                             default:
-                                countErr++; break;
+                                countErr++; continue;
                         }
 
                             count++;

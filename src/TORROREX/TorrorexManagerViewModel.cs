@@ -253,8 +253,8 @@ namespace Concept.TORROREX
         var lines = File.ReadAllLines(filePath);
         foreach (var line in lines)
         {
-          // Blank lines are dropped. Other lines are stored as read, without trimming.
-          if (!string.IsNullOrWhiteSpace(line)) ServerIds.Add(new ServerId() { Id = line });
+          // Blank lines are dropped. Other lines are stored trimmed, as AddServer stores them.
+          if (!string.IsNullOrWhiteSpace(line)) ServerIds.Add(new ServerId() { Id = line.Trim() });
         }
       }
       RaiseCanExecuteChanged();

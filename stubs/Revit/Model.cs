@@ -68,6 +68,8 @@ namespace Autodesk.Revit.DB
         public double AsDouble() => _value is double d ? d : _value is int i ? i : 0;
         public int AsInteger() => _value is int i ? i : 0;
         public string AsString() => StorageType == StorageType.String ? (string)_value : null;
+        /// <summary>Stand-in: a double is a length shown in millimetres, as AsValueString shows it.</summary>
+        public ForgeTypeId GetUnitTypeId() => UnitTypeId.Millimeters;
 
         public string AsValueString()
         {

@@ -123,6 +123,32 @@ namespace Concept.Tests
         }
 
         [Fact]
+        public void Isolate_LinkNamedAfterHost_IsALink_HostPairDropsSectionBox_MissingHostIdWarns()
+        {
+            var hostWalls = Enumerable.Range(0, 2).Select(_ => _s.Doc.Add(new Wall()).SetBox(Session.P(0, 0, 0), Session.P(1, 1, 1))).ToList();
+            var kr = new Document(_s.Doc.Title + "_KR");
+            var krWall = kr.Add(new Wall()).SetBox(Session.P(0, 0, 0), Session.P(2, 2, 2));
+            var krLink = _s.Doc.Add(new RevitLinkInstance { LinkDocument = kr });
+            var iso = new RevitIsolationService(_s.App);
+
+            iso.Isolate(krWall.Id.IntegerValue, kr.Title, hostWalls[0].Id.IntegerValue, _s.Doc.Title);
+
+            var view = ClashView();
+            Assert.Equal(new[] { hostWalls[0].Id, krLink.Id }, view.IsolatedElementIds.OrderBy(i => i));
+            Assert.True(view.IsSectionBoxActive);
+
+            iso.Isolate(hostWalls[0].Id.IntegerValue, _s.Doc.Title, hostWalls[1].Id.IntegerValue, _s.Doc.Title);
+
+            Assert.Equal(new[] { hostWalls[0].Id, hostWalls[1].Id }, view.IsolatedElementIds.OrderBy(i => i));
+            Assert.False(view.IsSectionBoxActive);
+            Assert.Empty(TaskDialog.Shown);
+
+            iso.Isolate(krWall.Id.IntegerValue, kr.Title, 999999, _s.Doc.Title);
+
+            Assert.Contains("Связь/элемент не найдены", TaskDialog.Shown.Single());
+        }
+
+        [Fact]
         public void ViewModel_ChoosingClash_IsolatesItsPair()
         {
             var iso = new RecordingIsolation();

@@ -3,6 +3,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Concept.LOG;
+using Concept.MVVM.Model;
 using Concept.SetParameterElementView;
 using Xunit;
 
@@ -21,7 +22,7 @@ namespace Concept.Tests
         }
 
         [Fact]
-        public void SetParameter_WritesStringAndDoubleOnActiveView_OthersAreFailures()
+        public void SetParameter_WritesStringAndDoubleInDisplayUnitsOnActiveView_OthersAreFailures()
         {
             _s.Doc.ParameterBindings.Insert(new Definition("Марка"), new InstanceBinding());
             _s.Doc.ParameterBindings.Insert(new Definition("Комментарий"), new InstanceBinding());
@@ -42,7 +43,8 @@ namespace Concept.Tests
 
             Assert.Equal(new[] { "Комментарий", "Марка" }, vm.ParameterSuggestions);
             Assert.Equal("5", text.AsString());
-            Assert.Equal(5.0, number.AsDouble());
+            // 5 mm, kept in feet.
+            Assert.Equal(5 / 304.8, number.AsDouble(), 12);
             Assert.Equal(1, integer.AsInteger());
             Assert.Equal("старое", hidden.AsString());
             Assert.Contains("Не удалось обработать: 2", TaskDialog.Shown.Single());
@@ -59,6 +61,20 @@ namespace Concept.Tests
             vm.SetParameter.Execute(null);
 
             Assert.Empty(ExternalEvent.Pending);
+        }
+
+        [Fact]
+        public void MvvmSetParameter_WritesPipeParameterInATransaction()
+        {
+            var pipe = _s.Doc.Add(new Element(BuiltInCategory.OST_PipeCurves));
+            var grouping = pipe.AddParameter("ADSK_Группирование", "");
+            RevitCommand.Doc = _s.Doc;
+            RevitCommand.Pipe = pipe;
+
+            RevitCommand.SetParameter();
+
+            Assert.Equal("Успешное пробитие", grouping.AsString());
+            Assert.False(_s.Doc.IsModifiable);
         }
 
         [Fact]

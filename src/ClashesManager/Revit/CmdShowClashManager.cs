@@ -45,6 +45,8 @@ namespace ClashesManager.Revit
                 // Owning the window by the host's main handle keeps it above the host and closes
                 // it along with the host.
                 helper.Owner = Process.GetCurrentProcess().MainWindowHandle;
+                // The window's external event is released when the window closes.
+                window.Closed += (s, e) => isolationService.Dispose();
 
                 // Show rather than ShowDialog, so the command returns at once and the host stays
                 // usable while the window is open.

@@ -1,8 +1,9 @@
 using Autodesk.Revit.UI;
+using System;
 
 namespace Concept.ClashesManager.Revit
 {
-    public class ExternalEventIsolationService : IIsolationService
+    public class ExternalEventIsolationService : IIsolationService, IDisposable
     {
         private readonly IsolateHandler _handler;
         private readonly ExternalEvent _ee;
@@ -25,5 +26,10 @@ namespace Concept.ClashesManager.Revit
             _handler.Doc2 = doc2;
             _ee.Raise();
         }
+
+        /// <summary>
+        /// Releases the external event; the command calls it when the window closes.
+        /// </summary>
+        public void Dispose() => _ee.Dispose();
     }
 }

@@ -47,6 +47,9 @@ namespace Concept.ClashesManager.Revit
                                   // Clearing the previous temporary mode first keeps the last
                                   // clash's isolation from carrying over into this one.
                                   ResetTempMode(view);
+                                  // A section box left by a host + link clash would cut
+                                  // these elements away, so it is turned off.
+                                  view.IsSectionBoxActive = false;
                                   view.IsolateElementsTemporary(new[]
                                   {
                                       new ElementId(id1), new ElementId(id2)
@@ -81,6 +84,10 @@ namespace Concept.ClashesManager.Revit
                                    .ToList();
 
                 var hostElem = hostDoc.GetElement(new ElementId(hostId));
+                if (hostElem == null)
+                {
+                    Warn("Связь/элемент не найдены"); return;
+                }
 
                 var bbHost = hostElem.get_BoundingBox(null);
                 // The link element id is valid only inside the linked document, and its box is in
@@ -245,16 +252,17 @@ namespace Concept.ClashesManager.Revit
         }
 
         /// <summary>
-        /// The comparison ignores case and drops directory and extension. Then either name
-        /// containing the other counts as a match, so "Tower" matches "Tower_detached". Anything
-        /// after the last dot is treated as an extension.
+        /// The comparison ignores case and drops directory and extension. Then the Revit title
+        /// containing the report name counts as a match, so the title "Tower_detached" matches
+        /// "Tower"; a report name "Tower_KR" does not match the title "Tower". Anything after the
+        /// last dot is treated as an extension.
         /// </summary>
         private static bool SameFile(string revitTitle, string reportName)
         {
             string A(string s) => Path.GetFileNameWithoutExtension(s).ToLower();
             var revitTitleA = A(revitTitle);
             var reportNameA = A(reportName);
-            return revitTitleA.Contains(reportNameA) || reportNameA.Contains(revitTitleA);
+            return revitTitleA.Contains(reportNameA);
         }
 
         private static void Warn(string msg)

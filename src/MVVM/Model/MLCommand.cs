@@ -44,6 +44,7 @@ namespace Concept.MVVM.Model
             //Загоняем все стены в коллекцию
             List<Element> WallsCollector = new FilteredElementCollector(Doc)
                 .OfCategory(BuiltInCategory.OST_Walls)
+                .OfClass(typeof(Wall))
                 .WhereElementIsNotElementType()
                 .ToList();
             
@@ -51,8 +52,8 @@ namespace Concept.MVVM.Model
             foreach (Element wall in WallsCollector)
             {
                 WallClassCSV exportWall = new WallClassCSV();
-                // If the element is not a Wall or the type has no width parameter, the exception
-                // is caught and the thickness is written as 0.
+                // Only Wall elements are collected (in-place walls have no wall type). If the type
+                // has no width parameter, the exception is caught and the thickness is written as 0.
                 try
                 {
                     // Revit keeps lengths in feet, so 0.5 ft becomes 152.4 mm.
@@ -70,7 +71,8 @@ namespace Concept.MVVM.Model
                     //Cоставляем список из материалов CompoundStructure
                     foreach (CompoundStructureLayer layer in layers)
                     {
-                        exportWall.MaterialName += Doc.GetElement(layer.MaterialId).Name;
+                        // A layer with no material adds an empty name.
+                        exportWall.MaterialName += Doc.GetElement(layer.MaterialId)?.Name;
                         // Every layer name is followed by a comma, so two layers give "A,B," with
                         // a trailing comma.
                         exportWall.MaterialName += ",";
@@ -95,8 +97,10 @@ namespace Concept.MVVM.Model
             FileInfo excelFile = new FileInfo(address);
             using (ExcelPackage xlPackage = new ExcelPackage(excelFile))
             {
-                // The sheet is named after the document title; if the chosen file already has a
-                // sheet with that name, Add throws.
+                // The sheet is named after the document title; a sheet with that name left in the
+                // chosen file by an earlier export is replaced, since Add throws on a taken name.
+                var oldSheet = xlPackage.Workbook.Worksheets[Doc.Title];
+                if (oldSheet != null) xlPackage.Workbook.Worksheets.Delete(oldSheet);
                 var worksheet = xlPackage.Workbook.Worksheets.Add(Doc.Title);
                 //добавляем хедер таблице
                 worksheet.Cells[1, 1].Value = "Толщина";
@@ -124,7 +128,9 @@ namespace Concept.MVVM.Model
         {
             using (Transaction T = new Transaction(Doc))
             {
+                T.Start("Записать параметр");
                 Pipe.LookupParameter("ADSK_Группирование").Set("Успешное пробитие");
+                T.Commit();
             }
         }
         public static string GetParameter()

@@ -39,8 +39,9 @@ namespace Concept.MVVM.Model
                 .WhereElementIsNotElementType()
                 .FirstOrDefault();
             RevitView RevitView = new RevitView();
-            // Show is modeless, so Execute returns while the window stays open.
-            RevitView.Show();
+            // ShowDialog is modal, so the window's SetParameter runs while Execute still holds
+            // the API context.
+            RevitView.ShowDialog();
             
             return Result.Succeeded;
         }
@@ -48,7 +49,9 @@ namespace Concept.MVVM.Model
         {
             using (Transaction T = new Transaction(Doc))
             {
+                T.Start("Записать параметр");
                 Pipe.LookupParameter("ADSK_Группирование").Set("Успешное пробитие");
+                T.Commit();
             }
         }
         /// <summary>
