@@ -21,7 +21,7 @@ namespace Concept
         /// Static so Run, which gets only a UIApplication, can reach the window and the lists
         /// Execute collected.
         /// </summary>
-        static WindowDustByChains window;
+        static WindowDuctByChain window;
         static List<Element> electricalSystems;
         static List<Element> selectedSystems;
         static Element selectedDuct;
@@ -66,7 +66,7 @@ namespace Concept
             HandlerCreateDucts handlerCreateDucts = new HandlerCreateDucts();
             ExternalEvent exEvent = ExternalEvent.Create(handlerCreateDucts);
 
-            window = new WindowDustByChains(doc, exEvent, handlerCreateDucts);
+            window = new WindowDuctByChain(doc, exEvent, handlerCreateDucts);
 
             foreach(Element elSystem in electricalSystems)
             {

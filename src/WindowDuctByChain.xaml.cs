@@ -8,11 +8,11 @@ using Document = Autodesk.Revit.DB.Document;
 
 namespace Concept
 {
-    public partial class WindowDustByChains : Window
+    public partial class WindowDuctByChain : Window
     {
         ExternalEvent m_exEvent;
         HandlerCreateDucts myEvent;
-        public WindowDustByChains(Document document, ExternalEvent exEvent, HandlerCreateDucts handler)
+        public WindowDuctByChain(Document document, ExternalEvent exEvent, HandlerCreateDucts handler)
         {
             InitializeComponent();
             m_exEvent = exEvent;

@@ -46,7 +46,7 @@ namespace Concept
             // Groups by level name; room order within a group is the order of the list passed in.
             foreach(Room room in allRooms)
             {
-                string roomLevelName = (room as Room).Level.Name;
+                string roomLevelName = room.Level.Name;
                 if (levelToRooms.ContainsKey(roomLevelName))
                 {
                     levelToRooms[roomLevelName].Add(room);
@@ -80,7 +80,7 @@ namespace Concept
                     for (int i = 0; i < levelRooms.Count(); i++)
                     {
                         Room room = levelRooms[i] as Room;
-                        string levelName = (room as Room).Level.Name;
+                        string levelName = room.Level.Name;
                         if (selectedLevels.Contains(levelName))
                         {
                             Double num = firstNumber + i;
