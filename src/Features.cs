@@ -53,12 +53,12 @@ public static class Features
             // Может перебить фильтр если до этого у него были большие площади, т.к. имя фильтра остается прежним, а сами группы защемлнений не удаляются!!!
             var filterRule = ParameterFilterRuleFactory.CreateNotContainsRule(parameter.Id, element.Name, true);
             var elementFilter = new ElementParameterFilter(filterRule);
-            var filterElement = (ParameterFilterElement)null;
+            ParameterFilterElement filterElement = null;
             // One transaction per filter, so filters committed earlier stay in the document even
             // when a later one fails and null is returned.
-            using (var transaction2 = new Transaction(_doc))
+            using (var transaction = new Transaction(_doc))
             {
-                transaction2.Start("CreateFilters");
+                transaction.Start("CreateFilters");
                 var filterElementDb = new FilteredElementCollector(_doc)
                     .OfClass(typeof(ParameterFilterElement)).Cast<ParameterFilterElement>()
                     .FirstOrDefault(it => it.Name == filterName);
@@ -91,7 +91,7 @@ public static class Features
                     filters.Add(filterElement);
                 }
 
-                transaction2.Commit();
+                transaction.Commit();
             }
         }
 
@@ -197,8 +197,8 @@ public static class Features
         foreach (var element in lst)
             try
             {
-                var hight = 0;
-                var witdh = 0;
+                var height = 0;
+                var width = 0;
                 var actualWidth =
                     ConvertFeetToMillimetres(element.get_Parameter(BuiltInParameter.GENERIC_WIDTH).AsDouble());
                 // A zero instance value means the size is stored on the type, so the symbol's
@@ -221,12 +221,12 @@ public static class Features
                 // With no match, both groups are empty and TryParse leaves 0.
                 var regex = new Regex(@"(\d+)[xх](\d+)", RegexOptions.IgnoreCase);
                 var match = regex.Match(name);
-                int.TryParse(match.Groups[1].Value, out witdh);
-                int.TryParse(match.Groups[2].Value, out hight);
+                int.TryParse(match.Groups[1].Value, out width);
+                int.TryParse(match.Groups[2].Value, out height);
 
                 // The name holds "Ширина х Высота", so the first number is the width and the second
                 // the height; a door smaller than either is wrong.
-                if (actualWidth < witdh || actualHeight < hight)
+                if (actualWidth < width || actualHeight < height)
                 {
                     result.Add(element);
                     continue;
@@ -257,8 +257,8 @@ public static class Features
         foreach (var element in lst)
             try
             {
-                var hight = 0;
-                var witdh = 0;
+                var height = 0;
+                var width = 0;
                 var actualWidth =
                     ConvertFeetToMillimetres(element.get_Parameter(BuiltInParameter.WINDOW_WIDTH).AsDouble());
                 if (actualWidth == 0)
@@ -283,10 +283,10 @@ public static class Features
                 var substr = content[1];
                 var resultContent = substr.Split('-')[0];
                 var sizes = resultContent.Split('.');
-                int.TryParse(sizes[0], out witdh);
-                int.TryParse(sizes[1], out hight);
+                int.TryParse(sizes[0], out width);
+                int.TryParse(sizes[1], out height);
 
-                if (actualWidth < witdh * 10 || actualHeight < hight * 10)
+                if (actualWidth < width * 10 || actualHeight < height * 10)
                 {
                     result.Add(element);
                     continue;
@@ -312,28 +312,24 @@ public static class Features
     public static List<double> FindRootsQuadraticEquation(double a, double b, double c)
     {
         {
-            var a1 = a;
-            var b1 = b;
-            var c1 = c;
             var result = new List<double>();
             // D below zero returns null rather than an empty list. D equal to zero returns the
             // same root twice, so a non-null result always has two entries, with the '+' root
             // first.
-            var D = Pow(b1, 2) - 4 * a1 * c1;
+            var D = Pow(b, 2) - 4 * a * c;
             if (D < 0)
                 return null;
             if (D == 0)
             {
-                var x = -b1 / (2 * a1);
-                var x1 = x;
+                var x = -b / (2 * a);
                 result.Add(x);
-                result.Add(x1);
+                result.Add(x);
                 return result;
             }
 
             {
-                var x = (-b1 + Sqrt(D)) / (2 * a1);
-                var x1 = (-b1 - Sqrt(D)) / (2 * a1);
+                var x = (-b + Sqrt(D)) / (2 * a);
+                var x1 = (-b - Sqrt(D)) / (2 * a);
                 result.Add(x);
                 result.Add(x1);
                 return result;
@@ -369,11 +365,10 @@ public static class Features
     public static HashSet<ElementId> CheckFloorsNames(List<Element> levels)
     {
         var additional = new List<string> { "Техэтаж", "Тех.этаж", "Кровля", "Паркинг" };
-        var lvls = levels;
 
         var wrongLvlsIds = new HashSet<ElementId>();
 
-        foreach (var level in lvls)
+        foreach (var level in levels)
         {
             var levelName = level.Name;
             var additionalPatternLine = Join("|", additional);
@@ -392,9 +387,8 @@ public static class Features
 
     public static HashSet<int> SetStrParamInsulationAsHost(Document doc, List<Element> insulations, string paramName)
     {
-        var result = insulations;
         var NotSetedTypes = new HashSet<int>();
-        foreach (var item in result)
+        foreach (var item in insulations)
         {
             // A non-insulation item, a missing host parameter or a missing item parameter all end
             // as a NullReferenceException and are handled the same way.
@@ -419,8 +413,7 @@ public static class Features
     public static void SetStrParamInsulationAsHost(Document doc, List<Element> insulations,
         BuiltInParameter paramSysName)
     {
-        var result = insulations;
-        foreach (var item in result)
+        foreach (var item in insulations)
         {
             try
             {
@@ -440,8 +433,6 @@ public static class Features
     public static void ChangeElementsColorOnView(Document doc, List<ElementId> elementsId, Color color)
     {
         {
-            var c = color;
-            var ids = elementsId;
             var v = doc.ActiveView;
             // The solid fill pattern is found by its localized name. If none matches, the default
             // id is applied.
@@ -449,9 +440,9 @@ public static class Features
                 .OfClass(typeof(FillPatternElement)).WhereElementIsNotElementType()
                 .Where(it => it.Name.Contains("Сплошная заливка")).Select(it => it.Id).FirstOrDefault();
             var ogs = new OverrideGraphicSettings();
-            ogs.SetSurfaceForegroundPatternColor(c);
+            ogs.SetSurfaceForegroundPatternColor(color);
             ogs.SetSurfaceForegroundPatternId(FillPatternId);
-            foreach (var id in ids)
+            foreach (var id in elementsId)
                 try
                 {
                     // Elements that cannot take overrides in this view are skipped silently.
@@ -493,8 +484,7 @@ public static class Features
 
     public static List<Element> GetElementsInActiveView(Document doc)
     {
-        var arch1 = new FilteredElementCollector(doc, doc.ActiveView.Id).ToList();
-        return arch1;
+        return new FilteredElementCollector(doc, doc.ActiveView.Id).ToList();
     }
 
     public static List<Element> GetListElementsByCategories(Document doc, List<BuiltInCategory> Cats)

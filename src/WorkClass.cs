@@ -17,9 +17,8 @@ namespace Concept
         /// Returns rooms grouped by level and sorted by number within each group, plus each level
         /// once.
         /// </summary>
-        public static Tuple<List<Element>, List<Level>> GetAllRooms(Document document)
+        public static Tuple<List<Element>, List<Level>> GetAllRooms(Document doc)
         {
-            Document doc = document;
             List<Element> rooms = new FilteredElementCollector(doc)
                 .OfCategory(BuiltInCategory.OST_Rooms)
                 .WhereElementIsNotElementType()
