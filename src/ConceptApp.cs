@@ -86,7 +86,6 @@ namespace Concept
             List<PushButton> pushButton = new List<PushButton>();
             string assemblyLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
 
-            string nameTab = TAB_NAME;
             application.ViewActivated += Application_ViewActivated;
             
             // Создаем или берем уже имеющуюся вкладку
@@ -95,7 +94,7 @@ namespace Concept
                 // Revit throws if a tab with this name already exists. The exception is swallowed
                 // so that startup continues whether this add-in or another one sharing the tab
                 // created it first.
-                application.CreateRibbonTab(nameTab);
+                application.CreateRibbonTab(TAB_NAME);
             }
             catch (Exception)
             {
@@ -110,7 +109,7 @@ namespace Concept
 
             // The pulldown "ELVORIASetGeneralParams" is taken from the panel when another add-in
             // sharing the tab made it first, and created otherwise.
-            PulldownButton reliabilityClassButton = panel.GetItems().OfType<PulldownButton>().FirstOrDefault(b => b.Name == "ELVORIASetGeneralParams")
+            PulldownButton generalParamsButton = panel.GetItems().OfType<PulldownButton>().FirstOrDefault(b => b.Name == "ELVORIASetGeneralParams")
                 ?? panel.AddItem(new PulldownButtonData("ELVORIASetGeneralParams", "Общие параметры")) as PulldownButton;
 
             //Выбор раздела
@@ -505,7 +504,7 @@ namespace Concept
 
             // Both general-parameter commands go into the pulldown found or created at the start of
             // OnStartup.
-            reliabilityClassButton.AddPushButton(buttonCmdActiveView);
+            generalParamsButton.AddPushButton(buttonCmdActiveView);
 
             var getIdData16 = GetIconSource(Resources.getId16);
             var getIdData32 = GetIconSource(Resources.getId32);
@@ -521,7 +520,7 @@ namespace Concept
             buttonCmdGetIdActiveView.SetContextualHelp(
                 new ContextualHelp(ContextualHelpType.Url, "https://help.example/concept/tools"));
 
-            reliabilityClassButton.AddPushButton(buttonCmdGetIdActiveView);
+            generalParamsButton.AddPushButton(buttonCmdGetIdActiveView);
 
             // Runs after all checklist buttons exist, because SetContextualHelp works on the
             // created PushButton objects, not on their PushButtonData.
