@@ -39,7 +39,7 @@ namespace Concept
             // Expected height of the base point above the level, in whole millimetres. It is 150
             // when levels follow slabs and 0 when they follow the finished floor.
             int selectedConfig = 150;
-            Element firstLevel = null;
+            Element gridA = null;
             Element gridOne = null;
             List<Element> gridColumn = new List<Element>();
             List<Element> gridRow = new List<Element>();
@@ -48,7 +48,7 @@ namespace Concept
 
             try
             {
-                Element basePoint = BasePoint.GetProjectBasePoint(doc);
+                BasePoint basePoint = BasePoint.GetProjectBasePoint(doc);
 
                 List<Element> grids = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_Grids)
@@ -60,7 +60,7 @@ namespace Concept
                     // Only a grid whose whole name is the single letter "А" matches, so "А1" or
                     // "АБ" are ignored. If either grid is missing, First throws, the message is
                     // shown, and the check still goes on.
-                    firstLevel = grids.Where(it => it.Name.StartsWith("А"))
+                    gridA = grids.Where(it => it.Name.StartsWith("А"))
                         .Where(it => it.Name.Length == 1)
                         .First();
                     gridOne = grids.Where(it => it.Name.StartsWith("1"))
@@ -136,9 +136,9 @@ namespace Concept
                 }
 
                 //координаты base point
-                double basePointX = Math.Round((basePoint as BasePoint).Position.X, 8);
-                double basePointY = Math.Round((basePoint as BasePoint).Position.Y, 8);
-                double basePointZ = Math.Round((basePoint as BasePoint).Position.Z, 8);
+                double basePointX = Math.Round(basePoint.Position.X, 8);
+                double basePointY = Math.Round(basePoint.Position.Y, 8);
+                double basePointZ = Math.Round(basePoint.Position.Z, 8);
                 int basePointZnew = Features.ConvertFeetToMillimetres(basePointZ);
                 //координаты уровня
                 int levelPointZ = Features.ConvertFeetToMillimetres((firstFloor as Level).Elevation);
@@ -154,7 +154,7 @@ namespace Concept
                 // shares the base point's X (column) or Y (row). A grid matching both goes to the
                 // column list only, because of the else-if. An arc grid has no line origin and
                 // does not count.
-                foreach (Grid el in grids.Where(it => it == gridOne || it == firstLevel))
+                foreach (Grid el in grids.Where(it => it == gridOne || it == gridA))
                 {
                     if (!(el.Curve is Line)) continue;
                     //координаты осей

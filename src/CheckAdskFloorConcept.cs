@@ -74,7 +74,7 @@ namespace Concept
                 // order.
                 var levels = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_Levels)
-                    .WhereElementIsNotElementType().OrderBy(it => it.Name).ToList().Cast<Element>().ToList();
+                    .WhereElementIsNotElementType().OrderBy(it => it.Name).ToList();
 
                 var filters = Features.CreateNotContainsFiltersByParameter(uidoc, categories, nameOFParameter, levels);
 
@@ -88,7 +88,7 @@ namespace Concept
 
                // Builds 3D views with the filters applied so elements missing a floor value are
                // visible.
-               var tree = Features.CreateViews3DWithFilters(uidoc, filters, secondCategories);
+               Features.CreateViews3DWithFilters(uidoc, filters, secondCategories);
                 if(!SilenceMode)Helpers.KLogger.SendLog(loggerCheckList, doc, true);
 
                 return Result.Succeeded;

@@ -26,12 +26,12 @@ namespace Concept
             View curView = doc.ActiveView;
             TaskDialog UIinfo;
             List<ElementId> usualStairs = new List<ElementId>();
-            List<ElementId> options2ConstructStairs = new List<ElementId>();
+            List<ElementId> genericModelStairs = new List<ElementId>();
             
             List<ElementId> wrongStairs = new List<ElementId>();
-            List<ElementId> out1ConstructStairs = new List<ElementId>();
-            List<ElementId> in1ConstructStairs = new List<ElementId>();
-            List<ElementId> flatConstructStairs = new List<ElementId>();
+            List<ElementId> framingStairs = new List<ElementId>();
+            List<ElementId> precastFlights = new List<ElementId>();
+            List<ElementId> precastLandings = new List<ElementId>();
             Description = "На типовых этажах используются сборные марши. Монолитные лестницы в проекте сделаны моделью в контексте (категорией Каркас несущий)";
 
             string PluginName = "Чек-лист BIM_Сборные и монолитные марши";
@@ -50,17 +50,17 @@ namespace Concept
                 usualStairs.ForEach(it => wrongStairs.Add(it));
                 // Generic models with the same family markers are also wrong, so both lists feed
                 // wrongStairs, and an element can only land in it once per category.
-                options2ConstructStairs = (from it in new FilteredElementCollector(doc)
+                genericModelStairs = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType()
                                            where doc.GetElement(it.GetTypeId()) is ElementType
                                            where (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Монолит")
                                                  || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Бетон")
                                                  || (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Марш")
                                            select it.Id).ToList<ElementId>();
-                options2ConstructStairs.ForEach(it => wrongStairs.Add(it));
+                genericModelStairs.ForEach(it => wrongStairs.Add(it));
                 // Structural framing with the markers is the accepted way to model monolithic
                 // stairs; these are counted but never isolated.
-                out1ConstructStairs = (from it in new FilteredElementCollector(doc)
+                framingStairs = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_StructuralFraming).WhereElementIsNotElementType()
                                        where doc.GetElement(it.GetTypeId()) is ElementType
                                        where (doc.GetElement(it.GetTypeId()) as ElementType).FamilyName.Contains("Монолит")
@@ -69,7 +69,7 @@ namespace Concept
                                        select it.Id).ToList<ElementId>();
                 // Precast flights match by exact instance name, so any other spelling or suffix is
                 // not counted.
-                in1ConstructStairs = (from it in new FilteredElementCollector(doc)
+                precastFlights = (from it in new FilteredElementCollector(doc)
                  .OfCategory(BuiltInCategory.OST_StructuralFraming).WhereElementIsNotElementType()
                                       where it.Name == "БЛМ 30.11.15-4-П"
                                           || it.Name == "БЛМ 30.11.15-П"
@@ -77,7 +77,7 @@ namespace Concept
                                           || it.Name == "БЛМ 30.11.15-Л"
                                       select it.Id).ToList<ElementId>();
                 // Precast landings likewise match only these exact names.
-                flatConstructStairs = (from it in new FilteredElementCollector(doc)
+                precastLandings = (from it in new FilteredElementCollector(doc)
                 .OfCategory(BuiltInCategory.OST_StructuralFraming).WhereElementIsNotElementType()
                                        where it.Name == "БЛП 2540х1300х320-П"
                                            || it.Name == "БЛП 1200х1800х320-Л,П"
@@ -86,11 +86,11 @@ namespace Concept
                                            || it.Name == "БЛП 2540х1800х320-Л,П"
                                        select it.Id).ToList<ElementId>();
 
-                string problemText = $"Сборные марши: {in1ConstructStairs.Count()} шт." +
+                string problemText = $"Сборные марши: {precastFlights.Count()} шт." +
                     $"\n" +
-                    $"Сборные площадки: {flatConstructStairs.Count()} шт." +
+                    $"Сборные площадки: {precastLandings.Count()} шт." +
                     $"\n" +
-                    $"Корректные монолитные марши: {out1ConstructStairs.Count()} шт." +
+                    $"Корректные монолитные марши: {framingStairs.Count()} шт." +
                     $"\n" +
                     $"Некорректные монолитные марши: {wrongStairs.Count()} шт.";
 
@@ -100,17 +100,17 @@ namespace Concept
                 // landings or 14 flights fail even with no wrong stairs. A list count is never
                 // negative, so the monolithic term never fires.
                 if (wrongStairs.Count > 0
-                    || out1ConstructStairs.Count < 0
-                    || flatConstructStairs.Count < 20
-                    || in1ConstructStairs.Count < 15)
+                    || framingStairs.Count < 0
+                    || precastLandings.Count < 20
+                    || precastFlights.Count < 15)
                 {
                     // Silent runs record the result and return before any dialog or isolation; the
                     // landing count is not logged here.
                     if (SilenceMode)
                     {
                         Log.Add("Проверьте наименования типов (для сборных конструкций) и категорию (для монолитных маршей)");
-                        Log.Add($"Сборные марши: {in1ConstructStairs.Count()} шт.");
-                        Log.Add($"Корректные монолитные марши: {out1ConstructStairs.Count()} шт.");
+                        Log.Add($"Сборные марши: {precastFlights.Count()} шт.");
+                        Log.Add($"Корректные монолитные марши: {framingStairs.Count()} шт.");
                         Log.Add($"Некорректные монолитные марши: {wrongStairs.Count()} шт.");
                         
                         // SilenceMode is true inside this branch, so this send never runs.
@@ -139,8 +139,8 @@ namespace Concept
                     {
                         Log.Add("Всё ок");
                         Log.Add("Проверьте наименования типов (для сборных конструкций) и категорию (для монолитных маршей)");
-                        Log.Add($"Сборные марши: {in1ConstructStairs.Count()} шт.");
-                        Log.Add($"Корректные монолитные марши: {out1ConstructStairs.Count()} шт.");
+                        Log.Add($"Сборные марши: {precastFlights.Count()} шт.");
+                        Log.Add($"Корректные монолитные марши: {framingStairs.Count()} шт.");
                         Log.Add($"Некорректные монолитные марши: {wrongStairs.Count()} шт.");
                         // Correct is set only by a silent passing run; other paths leave it
                         // unchanged.

@@ -18,8 +18,8 @@ namespace Concept
             var doc = uidoc.Document;
 
             View docActiveView = doc.ActiveView;
-            var list = new List<Element>();
-            var list2 = new List<Element>();
+            var wrongDoors = new List<Element>();
+            var wrongWindows = new List<Element>();
             Description =
                 "Габариты проемов в дверях и окнах заданы через параметры Высота и Ширина. Имена типоразмеров семейств отражают габариты проема";
 
@@ -44,14 +44,14 @@ namespace Concept
                                     .AsString() == "Оконный блок")
                     .ToList();
 
-                list = Features.GetWrongDoors(doors);
-                list2 = Features.GetWrongWindows(windows);
+                wrongDoors = Features.GetWrongDoors(doors);
+                wrongWindows = Features.GetWrongWindows(windows);
 
 
 
                 // One success line is logged only when both lists are empty; otherwise each
                 // non-empty list gets its own error entry with element ids for selection.
-                if (list.Count == 0 && list2.Count == 0)
+                if (wrongDoors.Count == 0 && wrongWindows.Count == 0)
                 {
                     Log.Add("Ошибок не обнаружено");
                     Correct = true;
@@ -59,18 +59,18 @@ namespace Concept
                 else
                 {
 
-                    if (list.Count > 0)
+                    if (wrongDoors.Count > 0)
                     {
                         Log.Add(
                             "Параметры Высота и Ширина двери не отражают габариты проема в имени типа:",
-                            LogStatus.Error, list.Select(d => d.Id));
+                            LogStatus.Error, wrongDoors.Select(d => d.Id));
                     }
 
-                    if (list2.Count > 0)
+                    if (wrongWindows.Count > 0)
                     {
                         Log.Add(
                             "Параметры Примерная высота и Примерная ширина окон не отражают габариты проема в имени типа:",
-                            LogStatus.Error, list2.Select(d => d.Id));
+                            LogStatus.Error, wrongWindows.Select(d => d.Id));
                     }
 
                 }

@@ -73,7 +73,7 @@ namespace Concept
                                 Concept.Helpers.KLogger.SendLog(logName, doc);
                             return Result.Succeeded;
                         }
-                        ((IExternalCommand)turnOffSystem).Execute(commandData, ref message, elements);
+                        turnOffSystem.Execute(commandData, ref message, elements);
                         upDialog = Features.CreateTaskDialog("Вычисления инженерных систем", "Все вычисления выключены :)", "", TaskDialogIcon.TaskDialogIconNone);
                         upDialog.Show();
                         if (!SilenceMode)

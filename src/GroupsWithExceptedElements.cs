@@ -31,8 +31,8 @@ namespace Concept
                     .Where(it => it.Name.Contains("исключенные"))
                     .ToList();
                 var strWithIdsGroups = string.Join(",", groups.Select(it => it.Id));
-                var ifc_dialog = Features.CreateTaskDialog("Группы с исключенными элементами", "ID групп с исключенными элементами:", strWithIdsGroups, TaskDialogIcon.TaskDialogIconInformation);
-                ifc_dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Показать на 3д виде");
+                var dialog = Features.CreateTaskDialog("Группы с исключенными элементами", "ID групп с исключенными элементами:", strWithIdsGroups, TaskDialogIcon.TaskDialogIconInformation);
+                dialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Показать на 3д виде");
                 TaskDialogResult btn = TaskDialogResult.Cancel;
 
                 // Silent mode writes to Log and never shows a dialog or touches views. Correct is
@@ -49,7 +49,7 @@ namespace Concept
                     return Autodesk.Revit.UI.Result.Succeeded;
                 }
 
-                btn = ifc_dialog.Show();
+                btn = dialog.Show();
                 OpenLog();
                 // A view with this fixed name is reused if it exists, because the same name is
                 // assigned to any newly created view below. Repeated runs therefore share one

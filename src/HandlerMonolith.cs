@@ -14,7 +14,7 @@ namespace Concept
     {
         /// <summary>
         /// Static because Revit creates the handler through the external event and it receives no
-        /// constructor arguments; values set by GetParams are read later in Execute.
+        /// constructor arguments; values set by SetParams are read later in Execute.
         /// </summary>
         private static bool StSilenceMode;
         private static LOG.LogService StLog;
@@ -34,7 +34,7 @@ namespace Concept
         /// Stores the silence flag, the log and the result flag for the next Execute, so a handler
         /// raised during a silent run writes into the caller's log.
         /// </summary>
-        public static void GetParams(bool SilenceMode, LOG.LogService Log, bool Correct)
+        public static void SetParams(bool SilenceMode, LOG.LogService Log, bool Correct)
         {
             StSilenceMode = SilenceMode;
             StLog = Log;
@@ -59,7 +59,7 @@ namespace Concept
             Correct = false;
             Description = $"Монолитные конструкции смоделированы в отдельном файле, либо выведены в отдельный рабочий набор";
 
-            string taskDialogTitle = "Чек-лист BIM_Монолитные конструкции";
+            string logName = "Чек-лист BIM_Монолитные конструкции";
 
             monolithElems.Clear();
 
@@ -92,7 +92,7 @@ namespace Concept
 
                 // Создаем внешнее событие
                 var exHandler = new HandlerMonolith();
-                HandlerMonolith.GetParams(SilenceMode, Log, Correct);
+                HandlerMonolith.SetParams(SilenceMode, Log, Correct);
                 ExternalEvent exEvent = ExternalEvent.Create(exHandler);
 
                 // Открываем окно
@@ -115,7 +115,7 @@ namespace Concept
 
                
 
-                if (!SilenceMode) Helpers.KLogger.SendLog(taskDialogTitle, doc, true);
+                if (!SilenceMode) Helpers.KLogger.SendLog(logName, doc, true);
                 return Result.Succeeded;
             }
             catch (Exception ex)
@@ -124,7 +124,7 @@ namespace Concept
                 if (!SilenceMode)
                 {
                     LogWnd LogWindow = new LogWnd(ex.Message);
-                    Helpers.KLogger.SendLog(taskDialogTitle, doc, false);
+                    Helpers.KLogger.SendLog(logName, doc, false);
                     LogWindow.Show();
                 }
                     
@@ -169,8 +169,7 @@ namespace Concept
                 {
                     foreach (var word in wordsList)
                     {
-                        bool contains = w.Name.ToLower().Contains(word);
-                        if (contains)
+                        if (w.Name.ToLower().Contains(word))
                         {
                             set = w;
                             break;

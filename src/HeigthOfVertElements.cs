@@ -148,8 +148,7 @@ namespace Concept
                             uidoc.ActiveView = view_3d;
                             viewTrans.Start("Проверка дотянутость");
                             ChangeElementsColorOnView(doc, wrongElementsId, new Autodesk.Revit.DB.Color(255, 0, 0));
-                            List<ElementId> errorIds = new List<ElementId>();
-                            errorIds = errors.Select(it => it.Id).ToList();
+                            List<ElementId> errorIds = errors.Select(it => it.Id).ToList();
                             ChangeElementsColorOnView(doc, errorIds, new Autodesk.Revit.DB.Color(255, 102, 0));
                             // From here on wrongElementsId also carries the slabs and unprocessed
                             // elements so they are isolated too. This happens after colouring so
@@ -194,8 +193,7 @@ namespace Concept
                             }
                             view3d.DisableTemporaryViewMode(TemporaryViewMode.TemporaryHideIsolate);
                             ChangeElementsColorOnView(doc, wrongElementsId, new Autodesk.Revit.DB.Color(255, 0, 0));
-                            List<ElementId> errorIds = new List<ElementId>();
-                            errorIds = errors.Select(it => it.Id).ToList();
+                            List<ElementId> errorIds = errors.Select(it => it.Id).ToList();
                             ChangeElementsColorOnView(doc, errorIds, new Autodesk.Revit.DB.Color(255, 102, 0));
                             foreach (Element pl in plates.Where(it => it.Document.Equals(doc)))
                             {
@@ -383,11 +381,11 @@ namespace Concept
                                             WhereElementIsNotElementType().Where(it => !it.Name.Contains("Витраж")).ToList();
             walls.ForEach(it => verticalElements.Add(it));
 
-            List<Element> titkPackGenericModel = new FilteredElementCollector(doc).
+            List<Element> nichesAndShaftPacks = new FilteredElementCollector(doc).
                                             OfCategory(BuiltInCategory.OST_Casework).
                                             WhereElementIsNotElementType().
                                             Where(it => (it as FamilyInstance).Symbol.FamilyName.Contains("Ниша") | (it as FamilyInstance).Symbol.FamilyName.Contains("Шахтпакет")).ToList();
-            titkPackGenericModel.ForEach(it => verticalElements.Add(it));
+            nichesAndShaftPacks.ForEach(it => verticalElements.Add(it));
 
             List<Element> columns = new FilteredElementCollector(doc).
                                             OfCategory(BuiltInCategory.OST_StructuralColumns).

@@ -41,7 +41,7 @@ namespace Concept
             {
                 // Looks up an existing view by exact name so repeated runs reuse it instead of
                 // creating a duplicate name, which Revit would reject.
-                var dd = new FilteredElementCollector(doc).OfClass(typeof(View3D)).WhereElementIsNotElementType().Cast<View3D>()
+                var existingView = new FilteredElementCollector(doc).OfClass(typeof(View3D)).WhereElementIsNotElementType().Cast<View3D>()
                     .Where(it => it.Name == "ELVORIA_Зеркальные проемы").FirstOrDefault();
 
                 var familyCat = new LogicalOrFilter(new List<ElementFilter>()
@@ -57,10 +57,10 @@ namespace Concept
                     // a type with no type name is excluded.
                     framingCol = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StructuralFraming).WhereElementIsNotElementType().Where(e=>
                     {
-                        var gm = doc.GetElement(e.GetTypeId());
-                        string gmN = gm?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString();
-                        if (gmN != null)
-                            return framingGM.Contains(gmN);
+                        var type = doc.GetElement(e.GetTypeId());
+                        string typeName = type?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString();
+                        if (typeName != null)
+                            return framingGM.Contains(typeName);
                         return false;
                     }).ToList();
                     // Both lists empty means nothing to check, so the run stops before touching
@@ -181,7 +181,7 @@ namespace Concept
 
                     // Any answer other than the command link still commits the marks but skips
                     // building or switching to the view.
-                    if ((int)res != (int)TaskDialogResult.CommandLink1)
+                    if (res != TaskDialogResult.CommandLink1)
                     {
                         tr.Commit();
                         if (!SilenceMode) KLogger.SendLog(keyDoc, doc);
@@ -197,8 +197,7 @@ namespace Concept
                     // The rule selects elements whose value does not contain "Зеркальный"; the
                     // view then hides that set, leaving only marked elements visible.
                     var filterRule = ParameterFilterRuleFactory.CreateNotContainsRule(param.Id, "Зеркальный", true);
-                    var ElParaFilter = new ElementParameterFilter(filterRule);
-                    ElementFilter filter = ElParaFilter;
+                    ElementFilter filter = new ElementParameterFilter(filterRule);
                     ParameterFilterElement paramFilter = null;
                     // Create throws ArgumentException when a filter with that name already exists;
                     // the catch then reuses it and rewrites its categories and rule.
@@ -239,7 +238,7 @@ namespace Concept
                     }
                     // An existing view keeps its own settings; filter setup, category hiding and
                     // link hiding happen only for a newly created view.
-                    if (dd == null)
+                    if (existingView == null)
                     {
                         var vtypeAxo = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().FirstOrDefault(it => it.ViewFamily == ViewFamily.ThreeDimensional);
                         newView3D = View3D.CreateIsometric(doc, vtypeAxo.Id);
@@ -285,17 +284,16 @@ namespace Concept
                         var links = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).WhereElementIsNotElementType().ToList();
                         foreach (var link in links)
                         {
-                            var linkId = link.Id;
-                            newView3D.HideElements(new List<ElementId>() { linkId });
+                            newView3D.HideElements(new List<ElementId>() { link.Id });
                         }
                     }
                     tr.Commit();
                 }
                 // Switching the active view must happen after Commit, because changing the active
                 // view is not allowed with a transaction open.
-                if (dd != null)
+                if (existingView != null)
                 {
-                    uiDoc.ActiveView = dd;
+                    uiDoc.ActiveView = existingView;
                 }
                 else
                 {

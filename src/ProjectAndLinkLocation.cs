@@ -25,7 +25,7 @@ namespace Concept
             List<Element> elems = new List<Element>();
             Description = "Для моделей настроена система общих координат. Связанные файлы подгружены по общим координатам";
             TaskDialog td;
-            string path = @"Чек-лист BIM_Общие координаты проекта и связей";
+            string logName = @"Чек-лист BIM_Общие координаты проекта и связей";
             try
             {
                 XYZ baseVectorX = new XYZ(1, 0, 0);
@@ -48,7 +48,7 @@ namespace Concept
                         td.Show();
                     }
 
-                    if(!SilenceMode) KLogger.SendLog(path, doc, true);
+                    if(!SilenceMode) KLogger.SendLog(logName, doc, true);
                     // Stops here, so links are not inspected when the coordinates themselves fail.
                     return Result.Succeeded;
                 }
@@ -62,8 +62,8 @@ namespace Concept
                     {
                         // A link instance whose name contains this substring is treated as placed
                         // not by shared coordinates.
-                        var doesExtraParamExist = ob.Name.Contains("общедоступ");
-                        if (doesExtraParamExist)
+                        var notByShared = ob.Name.Contains("общедоступ");
+                        if (notByShared)
                         {
                             elems.Add(ob);
                             // Rebuilt after every match, so it ends as all flagged link names, one
@@ -99,7 +99,7 @@ namespace Concept
                         td.Show();
                     }
                 }
-                if (!SilenceMode) KLogger.SendLog(path, doc, true);
+                if (!SilenceMode) KLogger.SendLog(logName, doc, true);
                 return Result.Succeeded;
             }
             catch (Exception err)
@@ -108,7 +108,7 @@ namespace Concept
                 if (!SilenceMode)
                 {
                     LogWnd wnd = new LogWnd(err.Message);
-                    KLogger.SendLog(path, doc, false);
+                    KLogger.SendLog(logName, doc, false);
                     wnd.Show();
                 }
                 return Result.Failed;

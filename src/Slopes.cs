@@ -49,12 +49,12 @@ namespace Concept
                 List<Element> listWindows = new FilteredElementCollector(doc)
                     .OfCategory(BuiltInCategory.OST_Windows)
                     .WhereElementIsNotElementType()
-                    .Where(it => ((it as FamilyInstance).Symbol as ElementType).FamilyName.Contains("Окно") ||
-                                 ((it as FamilyInstance).Symbol as ElementType).FamilyName.Contains("Балкон"))
+                    .Where(it => (it as FamilyInstance).Symbol.FamilyName.Contains("Окно") ||
+                                 (it as FamilyInstance).Symbol.FamilyName.Contains("Балкон"))
                     .ToList();
 
-                List<ElementId> WindowsWronOpenings = new List<ElementId>();
-                List<ElementId> WindowsWronDripping = new List<ElementId>();
+                List<ElementId> WindowsWrongOpenings = new List<ElementId>();
+                List<ElementId> WindowsWrongDripping = new List<ElementId>();
                 // With no windows the check returns Succeeded but leaves Correct unchanged.
                 if (listWindows.Count == 0)
                 {
@@ -105,11 +105,11 @@ namespace Concept
                         if (elemCategory.ToString() == "OST_Windows")
                         {
                             // A name containing both words is counted as a reveal and as a sill.
-                            if (((elem as FamilyInstance).Symbol as ElementType).FamilyName.Contains("Откос"))
+                            if ((elem as FamilyInstance).Symbol.FamilyName.Contains("Откос"))
                             {
                                 openings.Add(elem);
                             }
-                            if (((elem as FamilyInstance).Symbol as ElementType).FamilyName.Contains("Отлив"))
+                            if ((elem as FamilyInstance).Symbol.FamilyName.Contains("Отлив"))
                             {
                                 dripping.Add(elem);
                             }
@@ -129,12 +129,12 @@ namespace Concept
                     // Fewer than three reveal elements flags the window. Extra reveals do not.
                     if (openings.Count < 3)
                     {
-                        WindowsWronOpenings.Add(window.Id);
+                        WindowsWrongOpenings.Add(window.Id);
                     }
                     // Exactly one sill is required, so both zero and two sills flag the window.
                     if (dripping.Count != 1)
                     {
-                        WindowsWronDripping.Add(window.Id);
+                        WindowsWrongDripping.Add(window.Id);
                     }
                     // An exception from advancing the progress bar ends the check with Failed,
                     // without reporting results.
@@ -150,7 +150,7 @@ namespace Concept
                 }
                 progressBarHelper.Close();
 
-                if (WindowsWronDripping.Count == 0 && WindowsWronOpenings.Count == 0)
+                if (WindowsWrongDripping.Count == 0 && WindowsWrongOpenings.Count == 0)
                 {
                     if (SilenceMode)
                     {
@@ -167,14 +167,14 @@ namespace Concept
                 else
                 {
 
-                    upDialog = Features.CreateTaskDialog("Проверка откосов и отливов", "Количество окон с неправильным количеством откосов: " + WindowsWronOpenings.Count().ToString() + "\nКоличество окон с неправильным количеством отливов: " + WindowsWronDripping.Count().ToString(), "", TaskDialogIcon.TaskDialogIconWarning);
+                    upDialog = Features.CreateTaskDialog("Проверка откосов и отливов", "Количество окон с неправильным количеством откосов: " + WindowsWrongOpenings.Count().ToString() + "\nКоличество окон с неправильным количеством отливов: " + WindowsWrongDripping.Count().ToString(), "", TaskDialogIcon.TaskDialogIconWarning);
                     upDialog.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Изолировать на 3д виде");
                     // In silent mode the outcome is carried by Correct, and the return value stays
                     // Succeeded even when windows fail.
                     if (SilenceMode)
                     {
-                        Log.Add($"Количество окон с неправильным количеством откосов: {WindowsWronOpenings.Count()} ", WindowsWronOpenings);
-                        Log.Add($"Количество окон с неправильным количеством отливов: {WindowsWronDripping.Count()} ", WindowsWronDripping);
+                        Log.Add($"Количество окон с неправильным количеством откосов: {WindowsWrongOpenings.Count()} ", WindowsWrongOpenings);
+                        Log.Add($"Количество окон с неправильным количеством отливов: {WindowsWrongDripping.Count()} ", WindowsWrongDripping);
                         Correct = false;
 
                         if (!SilenceMode)
@@ -201,11 +201,10 @@ namespace Concept
                             using (Transaction tr = new Transaction(doc))
                             {
                                 tr.Start("CheckSlopes");
-                                bool isEnable = true;
                                 // Distinct keeps a window that failed both checks from being
                                 // listed twice. Isolation applies to the active view, whatever its
                                 // type.
-                                activeView.IsolateElementsTemporary(WindowsWronOpenings.Concat(WindowsWronDripping).Distinct().ToList());
+                                activeView.IsolateElementsTemporary(WindowsWrongOpenings.Concat(WindowsWrongDripping).Distinct().ToList());
                                 tr.Commit();
                             }
                         }

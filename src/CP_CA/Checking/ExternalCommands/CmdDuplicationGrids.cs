@@ -19,14 +19,14 @@ namespace Concept.CP_CA.Checking.ExternalCommands
         /// Description and Correct are reset on every run, so a result from an earlier run does not
         /// carry over. Correct becomes true only in silent mode with no duplicates.
         /// </summary>
-        public Result Execute(ExternalCommandData commandData, ref string nessage, ElementSet elements)
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             Description = "Отсутствуют дублирование осей";
             Correct = false;
 
-            UIApplication uiDoc = commandData.Application;
-            UIDocument uiApp = uiDoc.ActiveUIDocument;
-            Document doc = uiApp.Document;
+            UIApplication uiApp = commandData.Application;
+            UIDocument uiDoc = uiApp.ActiveUIDocument;
+            Document doc = uiDoc.Document;
             string funcName = "Чек-лист BIM_Проверка осей на дублирование";
             try
             {
@@ -40,9 +40,9 @@ namespace Concept.CP_CA.Checking.ExternalCommands
                    .ToList();
 
 
-                List<ElementId> grids2 = FindDuplicateGrids(grids);
+                List<ElementId> duplicateGrids = FindDuplicateGrids(grids);
 
-                if (grids2.Count() == 0 )
+                if (duplicateGrids.Count() == 0 )
                 {
                     if (SilenceMode)
                     {
@@ -58,7 +58,7 @@ namespace Concept.CP_CA.Checking.ExternalCommands
                 }
 
                 Log.Add(
-                    $"Количество дублирующих осей: {grids2.Count()} ", LogStatus.Error, grids2);
+                    $"Количество дублирующих осей: {duplicateGrids.Count()} ", LogStatus.Error, duplicateGrids);
 
                 // In silent mode duplicates are only logged, and Correct stays false.
                 if (SilenceMode)
@@ -66,7 +66,7 @@ namespace Concept.CP_CA.Checking.ExternalCommands
                     return Result.Succeeded;
                 }
 
-                TaskDialog td1 = Features.CreateTaskDialog("Дубли осей", "Количество осей с дублированием: " + grids2.Count().ToString(), "", TaskDialogIcon.TaskDialogIconWarning);
+                TaskDialog td1 = Features.CreateTaskDialog("Дубли осей", "Количество осей с дублированием: " + duplicateGrids.Count().ToString(), "", TaskDialogIcon.TaskDialogIconWarning);
 
 
                 td1.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Изолировать на 3д виде");
@@ -85,7 +85,7 @@ namespace Concept.CP_CA.Checking.ExternalCommands
                 {
                     tr.Start("CheckSlopes");
 
-                    view.IsolateElementsTemporary(grids2);
+                    view.IsolateElementsTemporary(duplicateGrids);
 
                     tr.Commit();
                 }
