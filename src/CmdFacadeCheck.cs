@@ -36,8 +36,8 @@ namespace Concept
                 List<string> facadeHi = new List<string> { "Навесной фасад", "Навесной фасад. Кладка", "Навесной фасад. Префаб" };
                 List<string> facadeInsulation = new List<string> { "Утепление навесного фасада", "Утепление штукатурного фасада" };
                 TaskDialog taskDialog = new TaskDialog("Проверка фасадов");
-                List<ElementId> allErro = new List<ElementId>();
-                List<ElementId> allErTripleDim = new List<ElementId>();
+                List<ElementId> allErrors = new List<ElementId>();
+                List<ElementId> allUnchecked = new List<ElementId>();
                 List<Element> listHi = new List<Element>();
                 List<Element> listKR = new List<Element>();
                 List<string> allWalls = new List<string>();
@@ -47,14 +47,14 @@ namespace Concept
                 // Framing and generic-model facade panels are gathered separately from walls
                 // because they are probed from their bounding box, not from a location line.
                 List<BuiltInCategory> builtInCategories = new List<BuiltInCategory> { BuiltInCategory.OST_StructuralFraming, BuiltInCategory.OST_GenericModel };
-                foreach (BuiltInCategory buil in builtInCategories)
+                foreach (BuiltInCategory category in builtInCategories)
                 {
                     // Revit reports volume in cubic feet; dividing by 35.315 gives cubic metres.
                     // Only elements above 0.0019 m³ are kept, e.g. 0.07 ft³ / 35.315 ≈ 0.00198 m³
                     // passes. This also drops zero-volume and sliver elements, and elements with
                     // no type or no volume parameter.
                     List<Element> HiFinding = new FilteredElementCollector(doc)
-                    .OfCategory(buil)
+                    .OfCategory(category)
                     .WhereElementIsNotElementType()
                     .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString()))
                     .Where(
@@ -66,7 +66,7 @@ namespace Concept
 
                 // Walls whose type is in facadeHi are probed from their location line in
                 // GetWallsClashLineBase.
-                List<Element> groundFloors = new FilteredElementCollector(doc)
+                List<Element> facadeHiWalls = new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .OfCategory(BuiltInCategory.OST_Walls)
                 .Where(e => facadeHi.Contains(doc.GetElement(e.GetTypeId())?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME)?.AsString()))
@@ -74,7 +74,7 @@ namespace Concept
                        e => (e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED)?.AsDouble() ?? 0) / 35.315 > 0.0019
                                             ).ToList();
 
-                listHi.AddRange(groundFloors);
+                listHi.AddRange(facadeHiWalls);
 
                 // Plaster finish walls; the null checks skip elements with no type or no type-name
                 // parameter instead of throwing.
@@ -129,8 +129,8 @@ namespace Concept
                 }
                 // One progress bar is reused for all three passes; CreateProcess resets it with
                 // the count for the next pass.
-                ProgressBarHelper checkWallsBarККР = new ProgressBarHelper();
-                checkWallsBarККР.CreateProcess("Проверка навесных фасадов", listHi.Count());
+                ProgressBarHelper checkWallsBar = new ProgressBarHelper();
+                checkWallsBar.CreateProcess("Проверка навесных фасадов", listHi.Count());
                 StopWatch.Restart();
                 TimeLogger.Clear();
                 TimeLogger.AppendLine("Старт");
@@ -138,7 +138,7 @@ namespace Concept
                 //listHi
                 foreach (Element hi in listHi)
                 {
-                    (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClashLineBase(doc, hi, decorWallsInsulation, allErTripleDim);
+                    (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClashLineBase(doc, hi, decorWallsInsulation, allUnchecked);
                     // A null result means the element had no straight location line or no bounding
                     // box, so it is neither checked nor reported.
                     if (walls != null)
@@ -153,8 +153,8 @@ namespace Concept
                                 // can be added several times, once per probe and solid hit.
                                 if (s != "Утепление навесного фасада")
                                 {
-                                    allErro.Add(hi.Id);
-                                    allErro.Add(wall.Id);
+                                    allErrors.Add(hi.Id);
+                                    allErrors.Add(wall.Id);
                                 }
                             }
                         }
@@ -165,9 +165,9 @@ namespace Concept
                         {
                             // Keeps the list of uncheckable elements free of duplicates, because
                             // it is also used as a skip list.
-                            if (!allErTripleDim.Contains(ele))
+                            if (!allUnchecked.Contains(ele))
                             {
-                                allErTripleDim.Add(ele);
+                                allUnchecked.Add(ele);
                             }
                         }
                     }
@@ -175,7 +175,7 @@ namespace Concept
                     // Failed, and no results are logged.
                     try
                     {
-                        checkWallsBarККР.Next();
+                        checkWallsBar.Next();
                     }
                     catch (Exception)
                     {
@@ -186,12 +186,12 @@ namespace Concept
                 TakeTime("\n====Проверка навесного фасада====");
                 StopWatch.Restart();
                 TimeLogger.Clear();
-                checkWallsBarККР.CreateProcess("Проверка штукатурных фасадов", decorWalls.Count());
+                checkWallsBar.CreateProcess("Проверка штукатурных фасадов", decorWalls.Count());
 
                 // Plaster finishes must touch only plaster-facade insulation.
                 foreach (Element dw in decorWalls)
                 {
-                    (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClashLineBase(doc, dw, decorWallsInsulation, allErTripleDim);
+                    (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClashLineBase(doc, dw, decorWallsInsulation, allUnchecked);
                     if (walls != null)
                     {
                         if (walls.Count > 0)
@@ -201,8 +201,8 @@ namespace Concept
                                 string s = doc.GetElement(wall.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME).AsString();
                                 if (s != "Утепление штукатурного фасада")
                                 {
-                                    allErro.Add(dw.Id);
-                                    allErro.Add(wall.Id);
+                                    allErrors.Add(dw.Id);
+                                    allErrors.Add(wall.Id);
                                 }
                             }
                         }
@@ -211,15 +211,15 @@ namespace Concept
                     {
                         foreach (ElementId ele in listIdGrError)
                         {
-                            if (!allErTripleDim.Contains(ele))
+                            if (!allUnchecked.Contains(ele))
                             {
-                                allErTripleDim.Add(ele);
+                                allUnchecked.Add(ele);
                             }
                         }
                     }
                     try
                     {
-                        checkWallsBarККР.Next();
+                        checkWallsBar.Next();
                     }
                     catch (Exception)
                     {
@@ -230,14 +230,14 @@ namespace Concept
                 TakeTime("\n====Проверка навесного фасада====");
                 StopWatch.Restart();
                 TimeLogger.Clear();
-                checkWallsBarККР.CreateProcess("Проверка навесных фасадов", listKR.Count());
+                checkWallsBar.CreateProcess("Проверка навесных фасадов", listKR.Count());
                 if (listKR.Count != 0)
                 {
                     // Framing and generic-model panels use GetWallsClasModel because they may not
                     // have a location line.
                     foreach (Element kr in listKR)
                     {
-                        (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClasModel(doc, kr, decorWallsInsulation, allErTripleDim);
+                        (List<Autodesk.Revit.DB.Wall> walls, List<ElementId> listIdGrError) = GetWallsClasModel(doc, kr, decorWallsInsulation, allUnchecked);
                         if (walls != null)
                         {
                             if (walls.Count > 0)
@@ -247,8 +247,8 @@ namespace Concept
                                     string s = doc.GetElement(wall.GetTypeId()).get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_NAME).AsString();
                                     if (s != "Утепление навесного фасада")
                                     {
-                                        allErro.Add(kr.Id);
-                                        allErro.Add(wall.Id);
+                                        allErrors.Add(kr.Id);
+                                        allErrors.Add(wall.Id);
                                     }
                                 }
                             }
@@ -257,15 +257,15 @@ namespace Concept
                         {
                             foreach (ElementId ele in listIdGrError)
                             {
-                                if (!allErTripleDim.Contains(ele))
+                                if (!allUnchecked.Contains(ele))
                                 {
-                                    allErTripleDim.Add(ele);
+                                    allUnchecked.Add(ele);
                                 }
                             }
                         }
                         try
                         {
-                            checkWallsBarККР.Next();
+                            checkWallsBar.Next();
                         }
                         catch (Exception)
                         {
@@ -274,18 +274,18 @@ namespace Concept
                         }
                     }
                 }
-                checkWallsBarККР.Close();
+                checkWallsBar.Close();
                 TakeTime("\n====Проверка навесного фасада====");
 
 
                 // Both strings keep duplicates; only the distinct list decides success and what
                 // gets isolated.
-                string textListNeResErr = string.Join(",", allErTripleDim);
-                string textListMessage = string.Join(",", allErro);
-                List<ElementId> allErroSort = allErro.Distinct().ToList();
+                string textListNeResErr = string.Join(",", allUnchecked);
+                string textListMessage = string.Join(",", allErrors);
+                List<ElementId> allErrorsDistinct = allErrors.Distinct().ToList();
                 // Correct becomes true only when no mismatch pair was recorded. Elements that
                 // could not be checked do not affect it.
-                if (allErroSort.Count == 0)
+                if (allErrorsDistinct.Count == 0)
                 {
                     Log.Add("Ошибок нет");
                     Correct = true;
@@ -293,18 +293,18 @@ namespace Concept
                 }
                 else
                 {
-                    Log.Add("Ошибки в фасадах", LOG.LogStatus.Error, allErro);
+                    Log.Add("Ошибки в фасадах", LOG.LogStatus.Error, allErrors);
                 }
 
-                if (allErTripleDim.Count != 0)
+                if (allUnchecked.Count != 0)
                 {
                     // Reported as a warning, separately from the mismatches.
-                    Log.Add("Невозможно проверить элементы:", LOG.LogStatus.Warning, allErTripleDim);
+                    Log.Add("Невозможно проверить элементы:", LOG.LogStatus.Warning, allUnchecked);
                 }
 
                 OpenLog();
 
-                if (allErroSort.Count != 0)
+                if (allErrorsDistinct.Count != 0)
                 {
                     // An existing check view is found by its exact name and reused, so repeated
                     // runs do not create extra views.
@@ -349,7 +349,7 @@ namespace Concept
                             // committed so the new view is kept.
                             try
                             {
-                                viewErr.IsolateElementsTemporary(allErroSort);
+                                viewErr.IsolateElementsTemporary(allErrorsDistinct);
                                 viewErr.DisplayStyle = DisplayStyle.Shading;
                             }
                             catch
@@ -375,7 +375,7 @@ namespace Concept
 
                             try
                             {
-                                view.IsolateElementsTemporary(allErroSort);
+                                view.IsolateElementsTemporary(allErrorsDistinct);
                                 view.DisplayStyle = DisplayStyle.Shading;
                             }
                             catch
@@ -443,24 +443,21 @@ namespace Concept
             foreach (double v in vs)
             {
                 Autodesk.Revit.DB.Line l1 = Autodesk.Revit.DB.Line.CreateBound(new XYZ(l.GetEndPoint(0).X, l.GetEndPoint(0).Y, v), new XYZ(l.GetEndPoint(1).X, l.GetEndPoint(1).Y, v));
-                XYZ cpLocyation = (l1.GetEndPoint(0) + l1.GetEndPoint(1)) / 2;
+                XYZ cpLocation = (l1.GetEndPoint(0) + l1.GetEndPoint(1)) / 2;
                 // Each probe is 1640/5000 = 0.328 ft (about 100 mm) long, measured from the line
                 // midpoint at that height. Three heights times two sides give six probes.
-                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocyation, cpLocyation + per * (1640 / 5000d)));
-                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocyation, cpLocyation - per * (1640 / 5000d)));
+                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocation, cpLocation + per * (1640 / 5000d)));
+                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocation, cpLocation - per * (1640 / 5000d)));
             }
 
             BoundingBoxXYZ bb = baseWall.get_BoundingBox(null);
             if (bb == null) return (null, null);
             // The search box is widened by 0.656 ft (about 200 mm) in plan only, which is enough
             // to catch walls reached by the 100 mm probes.
-            double right = 0.656;
-            XYZ min = bb.Min.Subtract(new XYZ(right, right, 0));
-            XYZ max = bb.Max.Add(new XYZ(right, right, 0));
-            BoundingBoxXYZ boundingBoxNew = new BoundingBoxXYZ();
-            boundingBoxNew.Min = min;
-            boundingBoxNew.Max = max;
-            BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(boundingBoxNew.Min, boundingBoxNew.Max));
+            double margin = 0.656;
+            XYZ min = bb.Min.Subtract(new XYZ(margin, margin, 0));
+            XYZ max = bb.Max.Add(new XYZ(margin, margin, 0));
+            BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(min, max));
             foreach (Element e in wallsBB) { allId.Add(e.Id); }
             // Revit's collector throws on an empty id list; with no candidates nothing can touch.
             if (allId.Count == 0) return (ListWalls, listIdGrError);
@@ -539,19 +536,17 @@ namespace Concept
             // The probe base runs along the longer side of the plan box. With an X extent of 10
             // and a Y extent of 0.5, it runs along X at mid Y, and the probes point in ±Y.
             bool vertical = dim1 >= dim2;
-            Autodesk.Revit.DB.Line l;
+            Autodesk.Revit.DB.Line line;
             if (vertical)
             {
                 double middlePoint = (min.Y + right.Y) / 2;
-                l = Autodesk.Revit.DB.Line.CreateBound(new XYZ(min.X, middlePoint, min.Z), new XYZ(right.X, middlePoint, min.Z));
+                line = Autodesk.Revit.DB.Line.CreateBound(new XYZ(min.X, middlePoint, min.Z), new XYZ(right.X, middlePoint, min.Z));
             }
             else
             {
                 double middlePoint = (min.X + right.X) / 2;
-                l = Autodesk.Revit.DB.Line.CreateBound(new XYZ(middlePoint, min.Y, min.Z), new XYZ(middlePoint, right.Y, min.Z));
+                line = Autodesk.Revit.DB.Line.CreateBound(new XYZ(middlePoint, min.Y, min.Z), new XYZ(middlePoint, right.Y, min.Z));
             }
-            if (l == null) { return (null, null); }
-            Autodesk.Revit.DB.Line line = l as Autodesk.Revit.DB.Line;
             if (line == null) { return (null, null); }
             Autodesk.Revit.DB.XYZ dir = line.Direction.Normalize();
             Autodesk.Revit.DB.XYZ per = new XYZ(-dir.Y, dir.X, 0);
@@ -562,24 +557,21 @@ namespace Concept
             foreach (double v in vs)
             {
                 Autodesk.Revit.DB.Line l1 = Autodesk.Revit.DB.Line.CreateBound(new XYZ(line.GetEndPoint(0).X, line.GetEndPoint(0).Y, v), new XYZ(line.GetEndPoint(1).X, line.GetEndPoint(1).Y, v));
-                XYZ cpLocyation = (l1.GetEndPoint(0) + l1.GetEndPoint(1)) / 2;
+                XYZ cpLocation = (l1.GetEndPoint(0) + l1.GetEndPoint(1)) / 2;
                 // Probes are 0.984 ft (about 300 mm) long, longer than the wall probes, and they
                 // start from the box centre line, not from a face.
-                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocyation, cpLocyation + per * 0.984));
-                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocyation, cpLocyation - per * 0.984));
+                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocation, cpLocation + per * 0.984));
+                listLines.Add(Autodesk.Revit.DB.Line.CreateBound(cpLocation, cpLocation - per * 0.984));
             }
 
             BoundingBoxXYZ bb = baseWall.get_BoundingBox(null);
             if (bb == null) return (null, null);
             // This uses the same 0.656 ft (about 200 mm) plan widening as the wall version, so the
             // longer probes can reach slightly past the searched area.
-            double right2 = 0.656;
-            XYZ min1 = bb.Min.Subtract(new XYZ(right2, right2, 0));
-            XYZ max = bb.Max.Add(new XYZ(right2, right2, 0));
-            BoundingBoxXYZ boundingBoxNew = new BoundingBoxXYZ();
-            boundingBoxNew.Min = min1;
-            boundingBoxNew.Max = max;
-            BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(boundingBoxNew.Min, boundingBoxNew.Max));
+            double margin = 0.656;
+            XYZ min1 = bb.Min.Subtract(new XYZ(margin, margin, 0));
+            XYZ max = bb.Max.Add(new XYZ(margin, margin, 0));
+            BoundingBoxIntersectsFilter filter = new BoundingBoxIntersectsFilter(new Outline(min1, max));
             foreach (Element e in wallsBB) { allId.Add(e.Id); }
             if (allId.Count == 0) return (ListWalls, listIdGrError);
             var byBoxWall = new FilteredElementCollector(doc, allId).WherePasses(filter).ToList();

@@ -73,9 +73,9 @@ namespace Concept
         /// <inheritdoc />
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var uiDoc = commandData.Application;
-            var uidoc = uiDoc.ActiveUIDocument;
-            var app = uiDoc.Application;
+            var uiApp = commandData.Application;
+            var uidoc = uiApp.ActiveUIDocument;
+            var app = uiApp.Application;
             var doc = uidoc.Document;
             string mName = GetType().Name;
             this.Description = "В модели исключено расположение мокрых помещений над жилыми";
@@ -296,7 +296,7 @@ namespace Concept
             {
                 // The schedule of rooms with errors is created only when at least one offending
                 // room was found.
-                RoomCalcFunc.CreateScheduleWithErrors(doc, uiDoc);
+                RoomCalcFunc.CreateScheduleWithErrors(doc, uiApp);
                 Common.TaskDialogErr("Внимаение", $"{resultRooms.Count} помещений находятся по мокрыми помещениями{Environment.NewLine}Посмотреите специфкацию \"!ELVORIA_Помещения с ошибками\" и исправьте ошибки проектирования");
             }
             else
@@ -312,7 +312,7 @@ namespace Concept
         /// family-and-type name contains any KitchenEquipment entry, ignoring case. Each room is
         /// returned once.
         /// </summary>
-        private static List<Element> CheckUnderFurnituer(Document doc)
+        private static List<Element> CheckUnderFurniture(Document doc)
         {
             var docRoomsCache = new List<Element>();
             List<Element> baseFurnitures = new FilteredElementCollector(doc)
@@ -323,7 +323,7 @@ namespace Concept
 
             foreach (var baseFurniture in baseFurnitures)
             {
-                List<Room> roomsUnderFurneture = new List<Room>();
+                List<Room> roomsUnderFurniture = new List<Room>();
                 var furniturePoints = GetFurniturePoints(baseFurniture);
 
                 // Only rooms from FlatParams.DryRoomNames are collected. Rooms with other names
@@ -347,8 +347,7 @@ namespace Concept
                 }
             }
 
-            var resultDocRoomsCache = docRoomsCache;
-            return resultDocRoomsCache;
+            return docRoomsCache;
         }
 
         /// <summary>
@@ -360,16 +359,15 @@ namespace Concept
         public static List<XYZ> GetPointsFromRoom(Room room)
         {
             IList<IList<BoundarySegment>> segments = room.GetBoundarySegments(new SpatialElementBoundaryOptions());
-            var locaitonPoint = room.Location as LocationPoint;
+            var locationPoint = room.Location as LocationPoint;
             var points = new List<XYZ>();
-            if (locaitonPoint != null)
-                points.Add(locaitonPoint.Point);
+            if (locationPoint != null)
+                points.Add(locationPoint.Point);
             if (segments.Count() != 0)
             {
                 IList<BoundarySegment> boundaryFirst = segments.First();
                 foreach (var seg in boundaryFirst)
                 {
-                    var pts = seg.GetCurve().GetEndPoint(0);
                     points.Add(seg.GetCurve().GetEndPoint(0));
                 }
             }

@@ -16,7 +16,7 @@ namespace Concept
         {
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             Autodesk.Revit.DB.Document doc = uidoc.Document;
-            View viewGroups = doc.ActiveView;
+            View activeView = doc.ActiveView;
             Description = "В проекте не должно быть стен меньше 2х метров высотой с неприсоединенной высотой (значение параметра Зависимость сверху - Неприсоединенная), такие стены должны быть всегда зависимы от нижнего уровня (Значение параметра Зависимость сверху - Этаж….) ";
             var command = "Чек-лист BIM_Неприсоединенные стены";
             try
@@ -33,7 +33,7 @@ namespace Concept
                     .Select(it => it.Id)
                     .ToList();
                 var count = walls.Count.ToString();
-                var ifc_dialog = Features.CreateTaskDialog("Неприсоединенные стены", "Количество стен с неприсоединенной высотой:", count, TaskDialogIcon.TaskDialogIconInformation);
+                var dialog = Features.CreateTaskDialog("Неприсоединенные стены", "Количество стен с неприсоединенной высотой:", count, TaskDialogIcon.TaskDialogIconInformation);
 
                 // Silent mode logs the ids instead of isolating them. Correct is set only when no
                 // walls match.
@@ -49,7 +49,7 @@ namespace Concept
                 }
                 else
                 {
-                    ifc_dialog.Show();
+                    dialog.Show();
 
                     // Temporary isolation is a document change, so it needs an open transaction.
                     using(Transaction t = new Transaction(doc))
@@ -57,7 +57,7 @@ namespace Concept
                         t.Start("UnalignedWalls");
                         // Isolation is applied to the view that was active when the command
                         // started.
-                        viewGroups.IsolateElementsTemporary(walls);
+                        activeView.IsolateElementsTemporary(walls);
                         t.Commit();
                     }
                 }

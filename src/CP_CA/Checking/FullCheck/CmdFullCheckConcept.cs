@@ -24,7 +24,7 @@ namespace Concept.CP_CA.Checking.FullCheck
         private LevelsManagerCmd levelManager = new LevelsManagerCmd();
         private BasePointOfProject basePointCmd = new BasePointOfProject();
         private EnableSystemCalculation enSysCalc = new EnableSystemCalculation();
-        private MirroredApertures mirroredApartures = new MirroredApertures();
+        private MirroredApertures mirroredApertures = new MirroredApertures();
         private DoorsAndWindows doorsAndWindows = new DoorsAndWindows();
         private Slopes slopes = new Slopes();
 
@@ -41,7 +41,7 @@ namespace Concept.CP_CA.Checking.FullCheck
 
         private CmdWetZoneCheckCp checkWetZone = new CmdWetZoneCheckCp();
         private UnalignedWalls unWalls = new UnalignedWalls();
-        private CmdFacadeCheck fasadeCheck = new CmdFacadeCheck();
+        private CmdFacadeCheck facadeCheck = new CmdFacadeCheck();
         private CmdDoorHostCheck hostCheck = new CmdDoorHostCheck();
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Concept.CP_CA.Checking.FullCheck
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Ж/б перекрытия смоделированы одним элементом, если между ними нет деформационного шва. Архитектурные перекрытия и крыши смоделированы посекционно" });
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Все элементы модели привязаны к уровню, на котором они расположены" });
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Линейные размеры между элементами конструкций АР,КЖ должны быть кратны 5мм" });
-                cmdsAndLogs.Add(mirroredApartures);
+                cmdsAndLogs.Add(mirroredApertures);
                 cmdsAndLogs.Add(doorsAndWindows);
                 cmdsAndLogs.Add(slopes);
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Между моделями исключены коллизии между категориями Стены-Перекрытия-Несущая колонна-Двери-Каркас несущий." });
@@ -100,7 +100,7 @@ namespace Concept.CP_CA.Checking.FullCheck
                 cmdsAndLogs.Add(checkWetZone);
                 cmdsAndLogs.Add(unWalls);
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Воздух в навесном фасаде из кладки и префаба смоделирован отдельно, т.е. НФ однослойная конструкция" });
-                cmdsAndLogs.Add(fasadeCheck);
+                cmdsAndLogs.Add(facadeCheck);
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Утепление цоколя выделено в отдельный тип" });
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Корректное деление жилья и паркинга по заполнению параметра ADSK_Номер секции. Значения параметра соотвествуют BIM-стандарту" });
                 cmdsAndLogs.Add(new CmdBaseClass() { Log = handChecklog, Description = "Модель передается с сохранением рабочих наборов" });

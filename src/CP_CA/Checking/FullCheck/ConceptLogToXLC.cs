@@ -39,11 +39,7 @@ namespace Concept.CP_CA.Checking.FullCheck
 
                 var worksheet = excelPackage.Workbook.Worksheets.Where(it => it.Name == docName).FirstOrDefault();
 
-                if(worksheet != null)
-                {
-                    worksheet = worksheet;
-                }
-                else
+                if(worksheet == null)
                 {
                     worksheet = excelPackage.Workbook.Worksheets.Add(docName);
                 }

@@ -11,7 +11,7 @@ namespace Concept.CP_CA.Checking.ID
     [Transaction(TransactionMode.Manual)]
     public class CmdGetIdActiveView : CmdBaseClass, IExternalCommand
     {
-        public Result Execute(ExternalCommandData commandData, ref string nessage, ElementSet elements)
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             UIApplication uiApp = commandData.Application;
             UIDocument uiDoc = uiApp.ActiveUIDocument;
@@ -20,12 +20,12 @@ namespace Concept.CP_CA.Checking.ID
 
             try
             {
-               var elementids = Features.GetElementsInActiveView(doc).ToList();
+               var elementsInView = Features.GetElementsInActiveView(doc);
 
 
                 // IDs of every element returned for the active view are added under one heading.
                 // OpenLog then displays them.
-                Log.Add("Элементы на активном виде:", elementids.Select(el => el.Id));
+                Log.Add("Элементы на активном виде:", elementsInView.Select(el => el.Id));
 
 
                 OpenLog();

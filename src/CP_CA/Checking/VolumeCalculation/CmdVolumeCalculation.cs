@@ -22,13 +22,13 @@ namespace Concept.CP_CA.Checking.VolumeCalculation
             {
                 // Only runs and landings whose type's family name exactly matches the given names
                 // are processed. All other stairs are ignored.
-                var com = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Stairs)
+                var runs = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Stairs)
                     .WhereElementIsNotElementType().Where(e => doc.GetElement(e.GetTypeId()).get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM).AsString() == "Монолитный марш").ToList();
-                var com2 = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StairsLandings)
+                var landings = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_StairsLandings)
                     .WhereElementIsNotElementType().Where(e => doc.GetElement(e.GetTypeId()).get_Parameter(BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM).AsString() == "Монолитная площадка").ToList();
                 // With neither kind present, the command reports it, logs success and writes
                 // nothing.
-                if (com.Count == 0 && com2.Count == 0)
+                if (runs.Count == 0 && landings.Count == 0)
                 {
                     TaskDialog.Show("Расчет объема лестниц", "В модели отсутствуют элементы категории \"Лестницы\"");
                     KLogger.SendLog(comName, doc, true);
@@ -40,7 +40,7 @@ namespace Concept.CP_CA.Checking.VolumeCalculation
                 // continues.
                 try
                 {
-                    var param_vol = (com.FirstOrDefault() ?? com2.First()).LookupParameter("ELVORIA_Объем").Definition;
+                    var param_vol = (runs.FirstOrDefault() ?? landings.First()).LookupParameter("ELVORIA_Объем").Definition;
                 }
                 catch
                 {
@@ -55,9 +55,9 @@ namespace Concept.CP_CA.Checking.VolumeCalculation
                     tr.Start("Расчет объема лестниц");
                     try 
                     {
-                        if (com2 != null)
+                        if (landings != null)
                         {
-                            foreach (var el in com2)
+                            foreach (var el in landings)
                             {
                                 // Uses the volume of the first non-paint material, in internal
                                 // units. An element without a material makes First throw, and so
@@ -66,9 +66,9 @@ namespace Concept.CP_CA.Checking.VolumeCalculation
                             }
                         }
 
-                        if (com != null)
+                        if (runs != null)
                         {
-                            foreach (var el in com)
+                            foreach (var el in runs)
                             {
                                 el.LookupParameter("ELVORIA_Объем").Set(el.GetMaterialVolume(el.GetMaterialIds(false).First()));
                             }
