@@ -31,14 +31,14 @@ namespace Concept
                     {
                
                         // Levels sorted by elevation so the window lists them in that order.
-                        var floors = new FilteredElementCollector(doc)
+                        var levels = new FilteredElementCollector(doc)
                        .OfCategory(BuiltInCategory.OST_Levels)
                        .WhereElementIsNotElementType()
                        .OrderBy(it => ((Level)it).Elevation).ToList();
 
                         // SilenceMode, Log and Correct come from CmdBaseClass, so the window
                         // reports into the shared log instead of only on screen.
-                        WindowCheckLevels windowChecklevels = new WindowCheckLevels(floors, doc,SilenceMode, Log, Correct);
+                        WindowCheckLevels windowChecklevels = new WindowCheckLevels(levels, doc,SilenceMode, Log, Correct);
                         if (SilenceMode)
                         {
                             // In silent mode the three checks are called directly with the window

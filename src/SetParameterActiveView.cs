@@ -25,11 +25,11 @@ namespace Concept
     {
         public Result Execute(
             ExternalCommandData commandData,
-            ref string nessage,
+            ref string message,
             ElementSet elements)
         {
             var uiapp = commandData.Application;
-            var path = "Инструменты Концепция_Записать параметр";
+            var logName = "Инструменты Концепция_Записать параметр";
             Document doc = uiapp.ActiveUIDocument.Document;
             try
             {
@@ -51,13 +51,13 @@ namespace Concept
                 // Show is modeless, so Execute returns Succeeded as soon as the form appears,
                 // before any value is written.
                 mainWin.Show();
-                KLogger.SendLog(path, doc, true);
+                KLogger.SendLog(logName, doc, true);
                 return Result.Succeeded;
             }
             catch (Exception err)
             {
                 var wnd = new LogWnd(err.Message);
-                KLogger.SendLog(path, doc, false);
+                KLogger.SendLog(logName, doc, false);
                 wnd.Show();
                 return Result.Failed;
             }

@@ -21,7 +21,7 @@ namespace Concept
             View activeView = doc.ActiveView;
             Description = "Положение базовой точки и точки съемки совпадают";
             TaskDialog td;
-            string path = @"Инструменты Концепция_Перенести точку съемки";
+            string logName = @"Инструменты Концепция_Перенести точку съемки";
             BasePoint projectBase = BasePoint.GetProjectBasePoint(doc);
             BasePoint sharedBase = BasePoint.GetSurveyPoint(doc);
             // AsDouble returns internal units, and both points are read the same way, so the
@@ -45,7 +45,7 @@ namespace Concept
                     {
                         MessageBox.Show("Требуется открепить точку съемки", "Положение точки съемки", MessageBoxButton.OK,
                             MessageBoxImage.Hand);
-                        KLogger.SendLog(path, doc, true);
+                        KLogger.SendLog(logName, doc, true);
                         return Result.Cancelled;
                     }
 
@@ -64,7 +64,7 @@ namespace Concept
                     td = Features.CreateTaskDialog("Положение точки съемки", "Положение базовой точки и точки съемки совпадают",
                         "", TaskDialogIcon.TaskDialogIconNone);
                     td.Show();
-                    KLogger.SendLog(path, doc, true);
+                    KLogger.SendLog(logName, doc, true);
                     return Result.Succeeded;
                 }
                 else
@@ -72,7 +72,7 @@ namespace Concept
                     td = Features.CreateTaskDialog("Положение точки съемки", "Положение базовой точки и точки съемки совпадают",
                         "", TaskDialogIcon.TaskDialogIconNone);
                     td.Show();
-                    KLogger.SendLog(path, doc, true);
+                    KLogger.SendLog(logName, doc, true);
                     // When the points already match, nothing is written, and Cancelled is returned
                     // after the confirmation dialog.
                     return Result.Cancelled;
@@ -81,7 +81,7 @@ namespace Concept
             catch (Exception)
             {
                 MessageBox.Show("Ошибка выполнения", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Hand);
-                KLogger.SendLog(path, doc, false);
+                KLogger.SendLog(logName, doc, false);
                 return Result.Failed;
             }
         }

@@ -159,7 +159,7 @@ namespace Concept
         public void CheckLevelAndFloors(object sender, System.Windows.RoutedEventArgs e)
         {
             List<Element> floors = new List<Element>();
-            List<Element> floorsRVT = new List<Element>();
+            List<Element> genericModelSlabs = new List<Element>();
             List<Element> floorsNeeded = new List<Element>();
             List<Element> levelsMistakes = new List<Element>();
             // Slab offsets from the level, in whole millimetres. A slab qualifies only when its
@@ -169,7 +169,7 @@ namespace Concept
 
             floors = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Floors).WhereElementIsNotElementType()
                 .Where(it => it.Name.Contains("плита")).ToList();
-            floorsRVT = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType()
+            genericModelSlabs = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType()
                 .Where(it => it.Name.Contains("плита")).ToList();
 
             // Only Floors-category slabs decide this early exit. Generic-model slabs alone do not
@@ -203,7 +203,7 @@ namespace Concept
                     floorsNeeded.Add(el);
                 }
             }
-            foreach(var el in floorsRVT)
+            foreach(var el in genericModelSlabs)
             {
                 // A generic model without these parameters reads as 0 and does not qualify.
                 double area = (el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble() ?? 0) / 10.764;
@@ -237,8 +237,8 @@ namespace Concept
                 int levelElevation = Features.ConvertFeetToMillimetres(level.Elevation);
                 // A level passes when some qualifying slab's SKETCH_HEIGHT_PARAM, in millimetres,
                 // equals the level's elevation exactly.
-                List<int> floorsIE = floorsNeeded.Select(it => Features.ConvertFeetToMillimetres(it.get_Parameter(BuiltInParameter.SKETCH_HEIGHT_PARAM).AsDouble())).ToList();
-                if (!floorsIE.Contains(levelElevation))
+                List<int> slabElevations = floorsNeeded.Select(it => Features.ConvertFeetToMillimetres(it.get_Parameter(BuiltInParameter.SKETCH_HEIGHT_PARAM).AsDouble())).ToList();
+                if (!slabElevations.Contains(levelElevation))
                 {
                     levelsMistakes.Add(level);
                 }

@@ -11,7 +11,7 @@ namespace Concept.MLTest
 	public class WallClassCSV
 	{
 		public double Thickness { get; set; }
-		public double Heigth { get; set; }
+		public double Height { get; set; }
 		public string MaterialName { get; set; }
 		public string GroupName { get; set; }
 		public string TypeName { get; set; }

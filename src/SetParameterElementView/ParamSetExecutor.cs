@@ -50,12 +50,12 @@ namespace Concept.SetParameterElementView
             using (Transaction tx = new Transaction(doc, "Запись параметра"))
             {
                 tx.Start();
-                List<Element> el = Features.GetElementsInActiveView(doc).ToList();
+                List<Element> elements = Features.GetElementsInActiveView(doc);
 
                 int count = 0;
                 int  countErr = 0;
 
-                foreach (Element element in el)
+                foreach (Element element in elements)
                 {
                     try
                     {

@@ -13,15 +13,15 @@ namespace Concept.TORROREX
     [Transaction(TransactionMode.Manual)]
     public class TorrorexStart : IExternalCommand, IExternalCommandAvailability
     {
-        public Result Execute (ExternalCommandData commandData, ref string nessage, ElementSet elements)
+        public Result Execute (ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             var command = "Инструменты Концепция_TORROREX";
             try
             {
-                var TorrorexWindow = new TorrorexWindow();
+                var torrorexWindow = new TorrorexWindow();
                 // Show is modeless, so Execute returns while the window stays open. Success means
                 // only that the window opened.
-                TorrorexWindow.Show();
+                torrorexWindow.Show();
 
                 KLogger.SendLog(command, true);
                 return Result.Succeeded;

@@ -47,8 +47,7 @@ namespace Concept.ClashesManager.Model
                 string groupName = (string)test.Attribute("name") ?? "Без группы";
                 var group = new ClashGroup(groupName);
                 
-                var reportDateProperty = group.GetType().GetProperty("ReportDate");
-                reportDateProperty?.SetValue(group, reportDate);                
+                group.ReportDate = reportDate;
                 groups.Add(group);
 
                 foreach (var clash in test.Descendants("clash"))

@@ -259,10 +259,8 @@ namespace Concept.ClashesManager.Revit
         /// </summary>
         private static bool SameFile(string revitTitle, string reportName)
         {
-            string A(string s) => Path.GetFileNameWithoutExtension(s).ToLower();
-            var revitTitleA = A(revitTitle);
-            var reportNameA = A(reportName);
-            return revitTitleA.Contains(reportNameA);
+            string BareName(string s) => Path.GetFileNameWithoutExtension(s).ToLower();
+            return BareName(revitTitle).Contains(BareName(reportName));
         }
 
         private static void Warn(string msg)

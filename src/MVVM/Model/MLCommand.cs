@@ -61,7 +61,7 @@ namespace Concept.MVVM.Model
                 }
                 catch (Exception e) { exportWall.Thickness = 0; }
                 // Height is not guarded like thickness, so a failure here ends the whole command.
-                exportWall.Heigth = Features.ConvertFeetToMillimetres(wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).AsDouble());
+                exportWall.Height = Features.ConvertFeetToMillimetres(wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).AsDouble());
                 //Извлекаем CompoundStructure а стене
                 CompoundStructure cs = (wall as Wall).WallType?.GetCompoundStructure();
                 // Types without a compound structure leave MaterialName unset.
@@ -113,7 +113,7 @@ namespace Concept.MVVM.Model
                 foreach (WallClassCSV exportWall in ExportWalls)
                 {
                     worksheet.Cells[i, 1].Value = exportWall.Thickness;
-                    worksheet.Cells[i, 2].Value = exportWall.Heigth;
+                    worksheet.Cells[i, 2].Value = exportWall.Height;
                     worksheet.Cells[i, 3].Value = exportWall.MaterialName;
                     worksheet.Cells[i, 4].Value = exportWall.TypeName;
                     worksheet.Cells[i, 5].Value = exportWall.GroupName;
@@ -126,17 +126,16 @@ namespace Concept.MVVM.Model
         }
         public static void SetParameter()
         {
-            using (Transaction T = new Transaction(Doc))
+            using (Transaction transaction = new Transaction(Doc))
             {
-                T.Start("Записать параметр");
+                transaction.Start("Записать параметр");
                 Pipe.LookupParameter("ADSK_Группирование").Set("Успешное пробитие");
-                T.Commit();
+                transaction.Commit();
             }
         }
         public static string GetParameter()
         {
-            string res = Pipe.LookupParameter("ADSK_Группирование").AsString();
-            return res;
+            return Pipe.LookupParameter("ADSK_Группирование").AsString();
         }
 
         //Обоснования команды внешних данных: 

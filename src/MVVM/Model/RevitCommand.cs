@@ -38,20 +38,20 @@ namespace Concept.MVVM.Model
                 .OfCategory(BuiltInCategory.OST_PipeCurves)
                 .WhereElementIsNotElementType()
                 .FirstOrDefault();
-            RevitView RevitView = new RevitView();
+            RevitView revitView = new RevitView();
             // ShowDialog is modal, so the window's SetParameter runs while Execute still holds
             // the API context.
-            RevitView.ShowDialog();
+            revitView.ShowDialog();
             
             return Result.Succeeded;
         }
         public static void SetParameter()
         {
-            using (Transaction T = new Transaction(Doc))
+            using (Transaction transaction = new Transaction(Doc))
             {
-                T.Start("Записать параметр");
+                transaction.Start("Записать параметр");
                 Pipe.LookupParameter("ADSK_Группирование").Set("Успешное пробитие");
-                T.Commit();
+                transaction.Commit();
             }
         }
         /// <summary>
@@ -59,8 +59,7 @@ namespace Concept.MVVM.Model
         /// </summary>
         public static string GetParameter()
         {
-            string res = Pipe.LookupParameter("ADSK_Группирование").AsString();
-            return res;
+            return Pipe.LookupParameter("ADSK_Группирование").AsString();
         }
 
         //Обоснования команды внешних данных: 
