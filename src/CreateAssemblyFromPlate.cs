@@ -88,8 +88,7 @@ namespace Concept
                 return;
             }
 
-            List<Solid> solids = new List<Solid>();
-            solids = Features.GetSolidsFromElements(plates);
+            List<Solid> solids = Features.GetSolidsFromElements(plates);
             foreach (Solid panel in solids)
             {
                 ElementIntersectsSolidFilter overlapsPanelFilter = new ElementIntersectsSolidFilter(panel);

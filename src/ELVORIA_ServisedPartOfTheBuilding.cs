@@ -43,7 +43,7 @@ namespace Concept
             LogicalOrFilter elementCategory = new LogicalOrFilter(categories);
             // Only instances are collected; types are excluded because the parameter being written
             // is read from instances.
-            List<Element> elements1 = new FilteredElementCollector(doc)
+            List<Element> mepElements = new FilteredElementCollector(doc)
                                         .WherePasses(elementCategory).WhereElementIsNotElementType().ToList();
 
 
@@ -53,68 +53,68 @@ namespace Concept
             {
                 trans.Start("Change ELVORIA_Param");
 
-                for (int i = 0; i < elements1.Count; i++)
+                for (int i = 0; i < mepElements.Count; i++)
                 {
                     // Elements without the target parameter are not changed, only collected for
                     // the report shown after the loop.
-                    if (elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания") != null)
+                    if (mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания") != null)
                     {
                         // The workset name is read as display text; a lookup returning null here
                         // would throw, as no check is made.
-                        string param = elements1[i].LookupParameter("Рабочий набор").AsValueString();
+                        string worksetName = mepElements[i].LookupParameter("Рабочий набор").AsValueString();
                         // Checks run in order and the first substring match wins, so a workset
                         // name holding several keywords gets the earliest one listed.
-                        if (param.Contains("Жилье"))
+                        if (worksetName.Contains("Жилье"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Жилье");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Жилье");
                         }
-                        else if (param.Contains("Ритейл"))
+                        else if (worksetName.Contains("Ритейл"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Ритейл");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Ритейл");
                         }
-                        else if (param.Contains("МОП"))
+                        else if (worksetName.Contains("МОП"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("МОП");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("МОП");
                         }
 
-                        else if (param.Contains("Паркинг"))
+                        else if (worksetName.Contains("Паркинг"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Паркинг");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Паркинг");
                         }
-                        else if (param.Contains("НасоснаяХП"))
+                        else if (worksetName.Contains("НасоснаяХП"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("НасоснаяХП");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("НасоснаяХП");
                         }
-                        else if (param.Contains("НасоснаяПТ"))
+                        else if (worksetName.Contains("НасоснаяПТ"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("НасоснаяПТ");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("НасоснаяПТ");
                         }
-                        else if (param.Contains("Электрощитовая"))
+                        else if (worksetName.Contains("Электрощитовая"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Электрощитовая");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Электрощитовая");
                         }
-                        else if (param.Contains("Кладовая"))
+                        else if (worksetName.Contains("Кладовая"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Кладовая");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Кладовая");
                         }
-                        else if (param.Contains("ИТП"))
+                        else if (worksetName.Contains("ИТП"))
                         {
                             // The "ИТП" match writes the full name rather than the keyword itself.
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Индивидуальный тепловой пункт");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Индивидуальный тепловой пункт");
                         }
-                        else if (param.Contains("УКУТ"))
+                        else if (worksetName.Contains("УКУТ"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("УКУТ");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("УКУТ");
                         }
-                        else if (param.Contains("Венткамера"))
+                        else if (worksetName.Contains("Венткамера"))
                         {
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Венткамера");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("Венткамера");
                         }
                         else
                         {
                             // A workset with no known keyword clears the value, so an earlier
                             // assignment never persists after renaming the workset.
-                            elements1[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("");
+                            mepElements[i].LookupParameter("ELVORIA_Обслуживаемая часть здания").Set("");
                         }
 
 
@@ -125,19 +125,19 @@ namespace Concept
                     {
                         // Category names repeat once per element here; duplicates are removed
                         // before display.
-                        NoParametr.Add(elements1[i].Category.Name);
+                        NoParametr.Add(mepElements[i].Category.Name);
                     }
 
                 }
                 if (NoParametr.Count != 0)
                 {
                     var distinctCat = NoParametr.Distinct();
-                    var allCat = string.Join(Environment.NewLine, distinctCat.Select(it => it));
+                    var allCat = string.Join(Environment.NewLine, distinctCat);
                     TaskDialog.Show("Нет ELVORIA параметра", "Добавьте ELVORIA параметр следующим категориям:" + Environment.NewLine + allCat);
                 }
                 else
                 {
-                    var elemsCount = elements1.Count.ToString();
+                    var elemsCount = mepElements.Count.ToString();
                     // The count includes every collected element, shown only when all of them had
                     // the parameter.
                     TaskDialog.Show("Количество элементов", elemsCount);

@@ -59,12 +59,11 @@ namespace Concept
 
             XYZ d = q - plane.Origin;
 
-            // The result is built as UV(v, u) where v comes from XVec and u from YVec, so U is the
-            // XVec coordinate; names aside, the order is XVec then YVec.
-            double v = d.DotProduct(plane.XVec);
-            double u = d.DotProduct(plane.YVec);
+            // U is the XVec coordinate and V the YVec coordinate.
+            double u = d.DotProduct(plane.XVec);
+            double v = d.DotProduct(plane.YVec);
 
-            return new UV(v, u);
+            return new UV(u, v);
         }
     }
 }

@@ -40,8 +40,8 @@ namespace Concept
                 TaskDialog dialog = new TaskDialog("Сообщение");
                 // Shared parameters are identified by GUID rather than by name, so renaming them
                 // in the project does not break lookup.
-                var LenghtParamGuid = new Guid("be8df320-1877-4247-927d-8af6e6de985a");
-                var NewLenghtParamGuid = new Guid("a90d4774-7451-4edd-a796-46cfaadf0195");
+                var LengthParamGuid = new Guid("be8df320-1877-4247-927d-8af6e6de985a");
+                var NewLengthParamGuid = new Guid("a90d4774-7451-4edd-a796-46cfaadf0195");
 
                 // This validation pass finishes before the transaction starts, so a failing
                 // element leaves the model unchanged. It returns on the first bad element, so
@@ -52,17 +52,17 @@ namespace Concept
                     {
                         oldLengthStringParam = slope.LookupParameter("ADSK_Размер_Длина");
                         ParameterType oldParamDataType = oldLengthStringParam.Definition.ParameterType;
-                        newLengthParam = slope.get_Parameter(LenghtParamGuid);
+                        newLengthParam = slope.get_Parameter(LengthParamGuid);
                         ParameterType newParamDataType = newLengthParam.Definition.ParameterType;
                         oldProfileParam = slope.LookupParameter("ПрофильКапельник");
-                        ParameterType oldProfGuid = oldProfileParam.Definition.ParameterType;
-                        newSectionValueParam = slope.get_Parameter(NewLenghtParamGuid);
-                        ParameterType newSecGuid = newSectionValueParam.Definition.ParameterType;
+                        ParameterType oldProfileDataType = oldProfileParam.Definition.ParameterType;
+                        newSectionValueParam = slope.get_Parameter(NewLengthParamGuid);
+                        ParameterType newSectionDataType = newSectionValueParam.Definition.ParameterType;
 
                         // Both the length and the drip-profile parameters must have the
                         // BarDiameter data type. Either mismatch stops the whole command before
                         // anything is written.
-                        if (oldParamDataType.ToString() != "BarDiameter" | oldProfGuid.ToString() != "BarDiameter")
+                        if (oldParamDataType.ToString() != "BarDiameter" | oldProfileDataType.ToString() != "BarDiameter")
                         {
                             dialog = Features.CreateTaskDialog("Предупреждение", "Один из параметров откоса имеет неверный тип данных", "", TaskDialogIcon.TaskDialogIconWarning);
                             dialog.Show();
@@ -89,15 +89,15 @@ namespace Concept
                     {
                         // The category id is cast to BuiltInCategory. The collector only admits
                         // walls and floors, so anything that is not a wall is handled as a floor.
-                        BuiltInCategory IntId = (BuiltInCategory)slope.Category.Id.GetElementIdValue();
-                        if (IntId == BuiltInCategory.OST_Walls)
+                        BuiltInCategory category = (BuiltInCategory)slope.Category.Id.GetElementIdValue();
+                        if (category == BuiltInCategory.OST_Walls)
                         {
                             double mulWidth = slope.get_Parameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM).AsDouble();
                             // Length times width, both in Revit internal feet, so the result is in
                             // square feet. For example, a 10 ft wall 0.5 ft wide gives 5.
                             double mulSlopeHeight = slope.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble() * mulWidth;
                             slope.LookupParameter("ADSK_Размер_Длина").Set(mulWidth);
-                            slope.get_Parameter(LenghtParamGuid).Set(mulSlopeHeight);
+                            slope.get_Parameter(LengthParamGuid).Set(mulSlopeHeight);
                             // Wall reveals get a drip profile value of zero.
                             slope.LookupParameter("ПрофильКапельник").Set(0.0);
                         }
@@ -112,9 +112,9 @@ namespace Concept
                             double maxroot = roots.Max();
                             slope.LookupParameter("ADSK_Размер_Длина").Set(maxroot);
                             // The full computed area goes into both GUID parameters.
-                            slope.get_Parameter(LenghtParamGuid).Set(floorArea);
+                            slope.get_Parameter(LengthParamGuid).Set(floorArea);
                             slope.LookupParameter("ПрофильКапельник").Set(maxroot);
-                            slope.get_Parameter(NewLenghtParamGuid).Set(floorArea);
+                            slope.get_Parameter(NewLengthParamGuid).Set(floorArea);
                         }
             
                     }
@@ -151,9 +151,9 @@ namespace Concept
                 KLogger.SendLog(PluginName, doc);
                 return Result.Succeeded;
             }
-            catch (Exception ctx)
+            catch (Exception ex)
             {
-                LogWnd logWnd = new LogWnd(ctx.Message);
+                LogWnd logWnd = new LogWnd(ex.Message);
                 KLogger.SendLog(PluginName, doc, false);
                 logWnd.Show();
                 return Result.Failed;                
@@ -200,7 +200,7 @@ namespace Concept
                 if (errorElCategories.Count != 0)
                 {
                     var distinctCat = errorElCategories.Distinct();
-                    string elCategoryMessage = string.Join(Environment.NewLine, distinctCat.Select(it => it));
+                    string elCategoryMessage = string.Join(Environment.NewLine, distinctCat);
                     TaskDialog taskDialog = Features.CreateTaskDialog("Нет параметра Оси", "Добавьте параметр Оси следующим категориям:", elCategoryMessage, TaskDialogIcon.TaskDialogIconWarning);
                     taskDialog.Show();
                 }

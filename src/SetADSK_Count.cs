@@ -21,24 +21,21 @@ namespace Concept
         /// </summary>
         public static HashSet<int> DuctsByCoeff(Document doc, List<Element> ducts, double coeff = 1)
         {
-            Document _doc = doc;
             View _view = doc.ActiveView;
-            List<Element> _ducts = ducts;
             HashSet<int> idsWithoutParams = new HashSet<int>();
 
-            BuiltInParameter oAollSizeParam = BuiltInParameter.CURVE_ELEM_LENGTH;
+            BuiltInParameter overallSizeParam = BuiltInParameter.CURVE_ELEM_LENGTH;
             string param = "ADSK_Количество";
-            double _coeff = coeff;
 
-            foreach (Element duct in _ducts)
+            foreach (Element duct in ducts)
             {
                 try
                 {
-                    double oaAllSize = duct.get_Parameter(oAollSizeParam).AsDouble();
+                    double oaAllSize = duct.get_Parameter(overallSizeParam).AsDouble();
                     double oaAllSizeMm = Features.ConvertFeetToMillimetres(oaAllSize);
                     // The length goes from feet to mm to metres and is then scaled; for example,
                     // 10 ft is 3048 mm, which gives 3.048 with coeff 1.
-                    double oaAllSizeCount = oaAllSizeMm * _coeff * 0.001;
+                    double oaAllSizeCount = oaAllSizeMm * coeff * 0.001;
                     duct.LookupParameter(param).Set(oaAllSizeCount);
                 }
                 catch (NullReferenceException)
@@ -54,28 +51,24 @@ namespace Concept
 
         public static HashSet<int> DuctsInsulationAsArea(Document doc, List<Element> ductsInsulation, double coeff = 1)
         {
-            Document _doc = doc;
-            List<Element> _ductsInsulation = ductsInsulation;
             BuiltInParameter builtInParamSquare = BuiltInParameter.RBS_CURVE_SURFACE_AREA;
             string param = "ADSK_Количество";
-            double _coeff = coeff;
-            string isduct;
+            string hostCategory;
             string paramNoInsulation = "ELVORIA_Кол-во изоляции";
             HashSet<int> idsWithoutParams = new HashSet<int>();
 
-            foreach (Element ductInsulation in _ductsInsulation)
+            foreach (Element ductInsulation in ductsInsulation)
             {
                 ElementId ductId = (ductInsulation as InsulationLiningBase).HostElementId;
                 Element el = doc.GetElement(ductId);
                 // The host category is compared by its enum name, so insulation on ducts takes its
                 // area, while other hosts take ELVORIA_Кол-во изоляции from the host.
-                isduct = ((BuiltInCategory)el.Category.Id.IntegerValue).ToString();
-                if (isduct == "OST_DuctCurves")
+                hostCategory = ((BuiltInCategory)el.Category.Id.IntegerValue).ToString();
+                if (hostCategory == "OST_DuctCurves")
                 {
                     double insulationSquare = ductInsulation.get_Parameter(builtInParamSquare).AsDouble();
-                    // The value is converted to square metres despite the Mm in the variable name.
-                    double insulationSquareMm = Features.ConvertFeetToMetersArea(insulationSquare);
-                    double insulationCount = insulationSquareMm * _coeff;
+                    double insulationSquareM2 = Features.ConvertFeetToMetersArea(insulationSquare);
+                    double insulationCount = insulationSquareM2 * coeff;
                     try
                     {
                         ductInsulation.LookupParameter(param).Set(insulationCount);
@@ -91,7 +84,7 @@ namespace Concept
                     try
                     {
                         double noCountInsulation = el.LookupParameter(paramNoInsulation).AsDouble();
-                        double insulationCount = noCountInsulation * _coeff;
+                        double insulationCount = noCountInsulation * coeff;
                         ductInsulation.LookupParameter(param).Set(insulationCount);
                     }
                     catch (NullReferenceException)
@@ -107,13 +100,11 @@ namespace Concept
 
         public static HashSet<int> DuctFittings(Document doc, List<Element> ductFittings)
         {
-            Document _doc = doc;
             View _view = doc.ActiveView;
-            List<Element> _ductFittings = ductFittings;
             string param = "ADSK_Количество";
             HashSet<int> idsWithoutParams = new HashSet<int>();
 
-            foreach (Element ductFitting in _ductFittings)
+            foreach (Element ductFitting in ductFittings)
             {
                 try
                 {

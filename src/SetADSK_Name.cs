@@ -18,7 +18,6 @@ namespace Concept
     {
         public static HashSet<int> DuctsByADSKDesignation(Document doc, List<Element> ducts)
         {
-            Document _doc = doc;
             View _view = doc.ActiveView;
             HashSet<int> idsWithoutParams = new HashSet<int>();
             // This factor turns feet into mm for the wall thickness; the height and width use
@@ -59,12 +58,10 @@ namespace Concept
 
         public static HashSet<int> DuctsInsulationByADSKDesignation(Document doc, List<Element> ductsInsulation)
         {
-            Document _doc = doc;
             View _view = doc.ActiveView;
-            List<Element> _ductsInsulation = ductsInsulation;
             HashSet<int> idsWithoutParams = new HashSet<int>();
 
-            foreach (Element ductInsulation in _ductsInsulation)
+            foreach (Element ductInsulation in ductsInsulation)
             {
                 ElementId insulationTypeId = ductInsulation.GetTypeId();
                 Element insulationElType = doc.GetElement(insulationTypeId);
@@ -86,9 +83,7 @@ namespace Concept
 
         public static HashSet<int> DuctFittingsByADSKDesignation(Document doc, List<Element> ductFittings)
         {
-            Document _doc = doc;
             View _view = doc.ActiveView;
-            List<Element> ductFittingsRect = ductFittings;
             BuiltInParameter builtInParamAngle = BuiltInParameter.RBS_DUCT_BEND_ANGLE;
             string paramAngle = "ELVORIA_Угол";
             string paramThickWall = "ADSK_Толщина стенки";
@@ -96,10 +91,10 @@ namespace Concept
             string paramName = "ADSK_Наименование";
             string angleStr;
             string ductFittingDesStr;
-            double footToMeter = 0.0032808;
+            double feetPerMillimetre = 0.0032808;
             HashSet<int> idsWithoutParams = new HashSet<int>();
 
-            foreach (Element ductFitting in ductFittingsRect)
+            foreach (Element ductFitting in ductFittings)
             {
                 // A fitting with no bend angle parameter (a tee, a transition) gives null here; the
                 // value is overwritten by ELVORIA_Угол on the next line.
@@ -118,7 +113,7 @@ namespace Concept
                 {
                     // Dividing by 0.0032808 turns stored feet into mm; for example, 0.0026246 ft
                     // gives 0.8.
-                    thickRoundedStr = Convert.ToString(Math.Round(ductFitting.LookupParameter(paramThickWall).AsDouble() / footToMeter, 2));
+                    thickRoundedStr = Convert.ToString(Math.Round(ductFitting.LookupParameter(paramThickWall).AsDouble() / feetPerMillimetre, 2));
                     // A zero thickness is put into the name as a visible warning text instead of
                     // the number "0".
                     if (thickRoundedStr == "0")

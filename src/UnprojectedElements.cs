@@ -48,10 +48,10 @@ namespace Concept
                 curves = vol.get_Geometry(op).Cast<Curve>().ToList();
                 foreach (Curve cur in curves)
                 {
-                    XYZ temport1 = cur.GetEndPoint(0);
-                    XYZ temport2 = cur.GetEndPoint(1);
-                    allPoints.Add(temport2);
-                    allPoints.Add(temport1);
+                    XYZ startPoint = cur.GetEndPoint(0);
+                    XYZ endPoint = cur.GetEndPoint(1);
+                    allPoints.Add(endPoint);
+                    allPoints.Add(startPoint);
                 }
                 
                 // Edges with endpoints (0,0,0) to (10,20,5) give minima (0,0,0) and maxima

@@ -18,12 +18,12 @@ namespace Concept
             System.Collections.Generic.HashSet<int> idsWithoutParams = new System.Collections.Generic.HashSet<int>();
             System.Collections.Generic.List<string> errorDucts = new System.Collections.Generic.List<string>();
 
-            double footToMeter = 0.0032808;
+            double feetPerMillimetre = 0.0032808;
 
             double ductThickConst = 0.8; // толщина стенок, мм
             // The 0.8 mm thickness is stored in internal feet units, for example 0.8 × 0.0032808 ≈
             // 0.0026246 ft.
-            double ductThickness = ductThickConst * footToMeter;
+            double ductThickness = ductThickConst * feetPerMillimetre;
 
             var _ducts = new Autodesk.Revit.DB.FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctCurves).WhereElementIsNotElementType().ToList();
             var _ductsInsul = new Autodesk.Revit.DB.FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_DuctInsulations).WhereElementIsNotElementType().ToList();
@@ -36,12 +36,9 @@ namespace Concept
                 //Заполняем параметры толщины стенок воздуховодов
                 foreach (Element duct in _ducts)
                 {
-                    // The rounded value is never used; the unrounded thickness is the one written.
-                    double ductThicknessConvert = ductThickness;
-                    double ductThicknessRounded = Math.Round(ductThicknessConvert, 2);
                     try
                     {
-                        duct.LookupParameter("ADSK_Толщина стенки").Set(ductThicknessConvert);
+                        duct.LookupParameter("ADSK_Толщина стенки").Set(ductThickness);
                     }
                     catch (NullReferenceException)
                     {
@@ -52,11 +49,9 @@ namespace Concept
                 //Заполняем параметры толщины стенок соединительных деталей воздуховодов
                 foreach (Element ductFitting in _ductsFittings)
                 {
-                    double ductThicknessConvert = ductThickness;
-                    double ductThicknessRounded = Math.Round(ductThicknessConvert, 2);
                     try
                     {
-                        ductFitting.LookupParameter("ADSK_Толщина стенки").Set(ductThicknessConvert);
+                        ductFitting.LookupParameter("ADSK_Толщина стенки").Set(ductThickness);
                     }
                     catch (NullReferenceException)
                     {
